@@ -1,0 +1,9 @@
+namespace twitterAPforSV.Model
+{
+    /// <summary>
+    /// デコードとチェック
+    /// </summary>
+    public delegate object DecAndCheck(string inString);
+
+
+}

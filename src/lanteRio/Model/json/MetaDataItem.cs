@@ -1,0 +1,13 @@
+using System.Runtime.Serialization;
+
+namespace lanteRio.Model.json
+{
+    /// <summary>
+    /// Has no members, so any object decodes into it and every key is dropped.
+    /// </summary>
+    [DataContract]
+    public class MetaDataItem
+    {
+    }
+
+}
