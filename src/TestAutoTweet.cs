@@ -4,11 +4,10 @@ using System.Linq;
 using twitterAPforSV.Model;
 using twitterAPforSV.Model.json;
 using twitterAPforSV.Model.TwUtils;
-using twitterAPforSV.Model.TwCom;
 using twitterAPforSV.Common;
 using System.Threading;
-using SettingInfo;
-using AppConst;
+using static twitterAPforSV.SettingInfo;
+using static twitterAPforSV.AppConst;
 
 namespace twitterAPforSV
 {

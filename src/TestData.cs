@@ -1,6 +1,6 @@
-using AppConst;
-using AppData;
-using SettingInfo;
+using static twitterAPforSV.AppConst;
+using static twitterAPforSV.AppData;
+using static twitterAPforSV.SettingInfo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,6 @@ using twitterAPforSV.Common;
 using twitterAPforSV.Model;
 using twitterAPforSV.Model.json;
 using twitterAPforSV.Model.TwUtils;
-using twitterAPforSV.Model.TwCom;
 
 namespace twitterAPforSV
 {

@@ -11,10 +11,8 @@ using System.Windows.Interop;
 using SHDocVw;
 using twitterAPforSV.Common;
 using twitterAPforSV.Control;
-using twitterAPforSV.Logic;
-using twitterAPforSV.AppData;
+using static twitterAPforSV.AppData;
 using twitterAPforSV.UIControl;
-using twitterAPforSV.APIClient;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 

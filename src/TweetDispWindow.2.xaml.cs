@@ -6,10 +6,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using twitterAPforSV.AppData;
-using twitterAPforSV.SettingInfo;
+using static twitterAPforSV.AppData;
+using static twitterAPforSV.SettingInfo;
 using twitterAPforSV.Common;
-using twitterAPforSV.ExOperate;
 using twitterAPforSV.UIControl;
 
 namespace twitterAPforSV

@@ -4,8 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using twitterAPforSV.Common;
 using twitterAPforSV.Model;
-using twitterAPforSV.AppData;
-using twitterAPforSV.WinInterOp;
+using static twitterAPforSV.AppData;
 using System.Windows.Threading;
 using System.Collections.Generic;
 using System.Text;
@@ -13,7 +12,6 @@ using System.Linq;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using twitterAPforSV.UIControl;
-using twitterAPforSV.Socket;
 
 namespace twitterAPforSV
 {

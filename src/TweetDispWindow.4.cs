@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 
-using twitterAPforSV.SettingInfo;
+using static twitterAPforSV.SettingInfo;
 using twitterAPforSV.Common;
 using twitterAPforSV.UIControl;
 using twitterAPforSV.Control;

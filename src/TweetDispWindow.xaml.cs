@@ -10,10 +10,6 @@ using System.Windows.Media.Animation;
 using System.Runtime.Serialization.Json;
 using System.Collections.Generic;
 using System.Diagnostics;
-using CoreTweet;
-using CoreTweet.Core;
-using CoreTweet.Streaming;
-using CoreTweet.Rest;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Drawing.Imaging;
@@ -22,12 +18,10 @@ using System.Windows.Controls;
 using twitterAPforSV.UIControl;
 using System.Windows.Interop;
 using System.Windows.Forms;
-using System.Reactive.Linq;
 using static twitterAPforSV.UIControl.DispSearchTag;
 using System.Data;
 using System.Linq;
 using Microsoft.VisualBasic;
-using CoreTweet.Exceptions;
 using System.ServiceModel.Channels;
 
 namespace twitterAPforSV

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Threading;
 
-using twitterAPforSV.Supporter;
 using twitterAPforSV.Common;
 
 namespace twitterAPforSV

@@ -13,7 +13,6 @@ using System.Windows.Interop;
 using twitterAPforSV.Common;
 using twitterAPforSV.Model;
 using System.Security.Cryptography;
-using twitterAPforSV.ViewModel;
 
 namespace twitterAPforSV.Control
 {

@@ -1,7 +1,5 @@
 using twitterAPforSV.Common;
-using twitterAPforSV.Common.Protocol;
 using twitterAPforSV.Model;
-using twitterAPforSV.Response;
 using Forms = System.Windows.Forms;
 using System;
 using System.Collections.Generic;
@@ -12,8 +10,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Xml.XPath;
 using System.Web;
-using twitterAPforSV.Plugin;
-using twitterAPforSV.Work;
 
 namespace twitterAPforSV.Control
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using twitterAPforSV.AppData;
+using static twitterAPforSV.AppData;
 using twitterAPforSV.Common;
 
 namespace twitterAPforSV.Control

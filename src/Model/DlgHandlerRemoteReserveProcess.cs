@@ -1,6 +1,5 @@
 using twitterAPforSV.Model;
 using static twitterAPforSV.AppData;
-using twitterAPforSV_upd_tweet;
 namespace twitterAPforSV.Model
 {
     /// <summary>

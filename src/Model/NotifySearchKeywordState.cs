@@ -1,6 +1,5 @@
 using System;
 using static twitterAPforSV.AppData;
-using static twitterAPforSV.ParallelRecSearch.AppData;
 namespace twitterAPforSV.Model
 {
     /// <summary>

@@ -6,7 +6,7 @@ using System.Threading;
 using twitterAPforSV.Common;
 using twitterAPforSV.Control;
 using twitterAPforSV.Model.json;
-using static twitterAPforSV.Common.AppConst;
+using static twitterAPforSV.AppConst;
 using static twitterAPforSV.Model.TwCommon;
 
 namespace twitterAPforSV.Model

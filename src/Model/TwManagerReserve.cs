@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using twitterAPforSV.Resources;
 using twitterAPforSV.Common;
 using twitterAPforSV.Model.json;
 using twitterAPforSV.Control;

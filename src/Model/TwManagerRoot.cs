@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using twitterAPforSV.Common;
-using twitterAPforSV.AppData;
+using static twitterAPforSV.AppData;
 
 namespace twitterAPforSV.Model
 {

@@ -10,9 +10,9 @@ using twitterAPforSV.Common;
 using twitterAPforSV.Control;
 using twitterAPforSV.Model.json;
 
-using static twitterAPforSV.Model.SettingInfo;
+using static twitterAPforSV.SettingInfo;
 using static twitterAPforSV.Model.TwMngItemTimeLine;
-using static twitterAPforSV.Common.AppConst;
+using static twitterAPforSV.AppConst;
 using static twitterAPforSV.Common.CommonProc;
 
 namespace twitterAPforSV.Model

@@ -24,7 +24,6 @@ using twitterAPforSV.Common;
 using twitterAPforSV.Control;
 using twitterAPforSV.Model.json;
 using twitterAPforSV.Model.TweetList;
-using twitterAPforSV.SceneViews;
 
 
 namespace twitterAPforSV.Model

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using twitterAPforSV.Common;
 using twitterAPforSV.Model.TweetList;
-using static twitterAPforSV.Common.AppConst;
+using static twitterAPforSV.AppConst;
 using static twitterAPforSV.Model.TwCommon;
 
 namespace twitterAPforSV.Model

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using Soltetia.SoundVoice.Common;
 
 namespace twitterAPforSV.Model
 {

@@ -6,11 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using lanteRio.Common;
-using lanteRio.Control;
-using lanteRio.Properties;
+using twitterAPforSV.Common;
+using twitterAPforSV.Control;
+using twitterAPforSV.Properties;
 
-namespace lanteRio
+namespace twitterAPforSV
 {
     /// <summary>
     /// HashTag2ListWindow.xaml の相互作用ロジック

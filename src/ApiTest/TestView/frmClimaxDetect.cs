@@ -1,11 +1,11 @@
-using AppData;
+using static twitterAPforSV.AppData;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using twitterAPforSV.Common;
 using twitterAPforSV.Model;
-using static AppConst;
+using static twitterAPforSV.AppConst;
 using static twitterAPforSV.Model.TwManagerClimax;
 
 namespace twitterAPforSV.ApiTest.TestView

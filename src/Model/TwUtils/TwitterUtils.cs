@@ -5,11 +5,10 @@ using System.Text;
 using System.Net;
 using twitterAPforSV.Common;
 using twitterAPforSV.Model.json;
-using twitterAPforSV.Model.api;
 using System.Web;
 using System.Collections;
 using System.Diagnostics;
-using static twitterAPforSV.Common.AppConst;
+using static twitterAPforSV.AppConst;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace twitterAPforSV.Model.TwUtils

@@ -1,6 +1,6 @@
 using System;
 
-namespace lanteRio.Model
+namespace twitterAPforSV.Model
 {
     public class TwApWebExcepion : System.Net.WebException
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using System.Runtime.Serialization;
 
-namespace lanteRio.Model.json
+namespace twitterAPforSV.Model.json
 {
     /// <summary>
     /// Each list stays null when the reply has no key of that name, so callers must check for null

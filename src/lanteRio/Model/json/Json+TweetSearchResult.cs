@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using System.Runtime.Serialization;
 
-namespace lanteRio.Model.json
+namespace twitterAPforSV.Model.json
 {
     [DataContract]
     public class TweetSearchResult

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace lanteRio.Model.json
+namespace twitterAPforSV.Model.json
 {
     /// <summary>
     /// Has no members, so any object decodes into it and every key is dropped.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace lanteRio.Model.json
+namespace twitterAPforSV.Model.json
 {
     /// <summary>
     /// ダイレクトメッセージの受信/送信に関係するクラス。
