@@ -729,7 +729,7 @@ namespace twitterAPforSV
                             // Success; DispError is called with every result code, including
                             // success.
                             AppConst.ErrCode errCode = TwManagerRecommend.GetInstance().Destroy(accountName, tweetId);
-                            mMainWnd.DispError(errCode, twitterAPforSV.Common.AppConst.ErrCase.DeleteRecommend);
+                            mMainWnd.DispError(errCode, AppConst.ErrCase.DeleteRecommend);
                             if ( errCode == AppConst.ErrCode.Success )
                             {
                                 lbRecommend.Items.RemoveAt(index);
@@ -741,7 +741,7 @@ namespace twitterAPforSV
                         {
                             // An exception during Destroy is reported to the user as Err0001 in
                             // addition to being logged.
-                            mMainWnd.DispError(AppConst.ErrCode.Err0001, twitterAPforSV.Common.AppConst.ErrCase.DeleteRecommend);
+                            mMainWnd.DispError(AppConst.ErrCode.Err0001, AppConst.ErrCase.DeleteRecommend);
                             AppLog.OutLog(AppLog.LogLevel.Error, this.GetType().FullName + ".mMenuDeleteDM_Click{Destroy} " + ex.ToString());
                         }
                         break;
@@ -1012,7 +1012,7 @@ namespace twitterAPforSV
         /// 返信用画面を表示する
         /// </summary>
         /// <param name="data">ツイート情報</param>
-        private void OnReply_Click(Common.AppData.TweetData data)
+        private void OnReply_Click(AppData.TweetData data)
         {
             try
             {

@@ -37,7 +37,7 @@ namespace twitterAPforSV
         /// <param name="param"></param>
         public void UpdateTweet(TwNotifyParam param)
         {
-            Common.AppData.SearchTweetData dummyTweetData = new Common.AppData.SearchTweetData();
+            AppData.SearchTweetData dummyTweetData = new AppData.SearchTweetData();
             dummyTweetData = TwitterAPControlData.GetInstance().GetSearchTweetData(param.AppSrchDataId.Value);
 
             if (dummyTweetData == null)

@@ -480,7 +480,7 @@ namespace twitterAPforSV.Model
                 // through this return value.
                 dlg.BeginInvoke(RequestId, cb, dlg);
 
-                return twitterAPforSV.Common.AppConst.ErrCode.NoError;
+                return AppConst.ErrCode.NoError;
             }
             catch (Exception ex)
             {
@@ -543,7 +543,7 @@ namespace twitterAPforSV.Model
                 AsyncCallback cb = new AsyncCallback(EndCallback1);
                 dlg.BeginInvoke(RequestId, cb, dlg);
 
-                return twitterAPforSV.Common.AppConst.ErrCode.NoError;
+                return AppConst.ErrCode.NoError;
             }
             catch (Exception ex)
             {

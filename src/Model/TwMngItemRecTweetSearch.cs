@@ -303,7 +303,7 @@ namespace twitterAPforSV.Model
             // 広告キーワードチェック
             if (AdKeyCheck)
             {
-                if (twitterAPforSV.Common.TwCommon.hashTagCheckUtil.IsInAddKey(mAppSrchData.addHushTag, twitterAPforSV.Common.TwCommon.DecordTweetText(twt.Value.text)))
+                if (TwCommon.hashTagCheckUtil.IsInAddKey(mAppSrchData.addHushTag, TwCommon.DecordTweetText(twt.Value.text)))
                 {
                     // A match on the ad keyword returns false, meaning the post is not skipped,
                     // unlike the NG checks below, which return true to skip.
@@ -316,7 +316,7 @@ namespace twitterAPforSV.Model
                 // For a repost, the filter checks the original author and text rather than the
                 // reposting account.
                 string chkUser = twt.Value.retweeted_data == null ? twt.Value.screenName : twt.Value.retweeted_data.screenName;
-                if (twitterAPforSV.Common.TwCommon.hashTagCheckUtil.isNGUser(chkUser))
+                if (TwCommon.hashTagCheckUtil.isNGUser(chkUser))
                 {
                     logStr = TwAppLogFmt(ThisClassFullName, ThisMethod, String.Format("NG Skip(U):[{0}]", twt.Value.searchResultEntity.searchId));
                     AppLog.OutLog(AppLog.LogLevel.Info, logStr);
@@ -327,7 +327,7 @@ namespace twitterAPforSV.Model
             if (NGKeywordCheck)
             {
                 string chkKeyWord = twt.Value.retweeted_data == null ? twt.Value.DecordText : twt.Value.retweeted_data.DecordText;
-                if (twitterAPforSV.Common.TwCommon.hashTagCheckUtil.isNGWord(chkKeyWord))
+                if (TwCommon.hashTagCheckUtil.isNGWord(chkKeyWord))
                 {
                     logStr = TwAppLogFmt(ThisClassFullName, ThisMethod, String.Format("NG Skip(W):[{0}]", twt.Value.searchResultEntity.searchId));
                     AppLog.OutLog(AppLog.LogLevel.Info, logStr);
@@ -344,7 +344,7 @@ namespace twitterAPforSV.Model
                     // form passed to the NG tag check.
                     chkhashTags.Add(" #" + hashTagEx.text + " ");
                 }
-                if (twitterAPforSV.Common.TwCommon.hashTagCheckUtil.IsNGHashTags(chkhashTags.ToArray()))
+                if (TwCommon.hashTagCheckUtil.IsNGHashTags(chkhashTags.ToArray()))
                 {
                     logStr = TwAppLogFmt(ThisClassFullName, ThisMethod, String.Format("NG Skip(#):[{0}]", twt.Value.searchResultEntity.searchId));
                     AppLog.OutLog(AppLog.LogLevel.Info, logStr);
