@@ -73,6 +73,13 @@ namespace twitterAPforSV.Model
 		{
 			return true;
 		}
+		/// <summary>
+		/// 更新間隔(mInterval)を経過しているか確認する
+		/// </summary>
+		public virtual bool CheckInterval(DateTime checkTime)
+		{
+			return mIntervalExecFlag && (mExecNow || (checkTime - mLastExecDt) >= mInterval);
+		}
 		public virtual int ClearTweetInnerList()
 		{
 			// Resets the change request, so CallNtfTaskChange stays silent until it is set again.
