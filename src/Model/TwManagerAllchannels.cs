@@ -92,7 +92,7 @@ namespace twitterAPforSV.Model
                     // ログ用
                     foreach (TwMngItemAllChannels twMngItem in this.mTaskItemList)
                     {
-                        outLog = TwAppLogFmt(CLASS_NAME, METHOD_NAME, RequestId, twMngItem.mAppChDataChNo,
+                        outLog = TwCommon.TwAppLogFmt(CLASS_NAME, METHOD_NAME, RequestId, twMngItem.mAppChDataChNo,
                                         string.Format(":\tCh[{0}]\t[{1}]", twMngItem.mAppChData.broadcastingStation, twMngItem.mAppChData.defaultHashTag));
                         AppLog.OutLog(AppLog.LogLevel.Info, outLog);
                     }
@@ -103,7 +103,7 @@ namespace twitterAPforSV.Model
                     // mSinceDt is the cutoff for this whole request; later ticks drop any post
                     // created before it, even if the search returns it.
                     this.mSinceDt = DateTime.Now - mRewindTime;
-                    outLog = TwAppLogFmt(CLASS_NAME, METHOD_NAME, RequestId,
+                    outLog = TwCommon.TwAppLogFmt(CLASS_NAME, METHOD_NAME, RequestId,
                                            string.Format("SinceFilter[{0}]", this.mSinceDt.Value.ToString("yyyy/MM/dd HH:mm:ss")));
                     AppLog.OutLog(AppLog.LogLevel.Info, outLog);
 
@@ -452,7 +452,7 @@ namespace twitterAPforSV.Model
                 // 検索用制御パラメータ初期化
                 mSinceIdList.Clear();
                 this.mSinceDt = DateTime.Now - mRewindTime;
-                outLog = TwAppLogFmt(CLASS_NAME, METHOD_NAME, 0,
+                outLog = TwCommon.TwAppLogFmt(CLASS_NAME, METHOD_NAME, 0,
                                        string.Format("SinceFilter[{0}]", this.mSinceDt.Value.ToString("yyyy/MM/dd HH:mm:ss")));
                 AppLog.OutLog(AppLog.LogLevel.Info, outLog);
 

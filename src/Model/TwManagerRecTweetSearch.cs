@@ -1046,10 +1046,10 @@ namespace twitterAPforSV.Model
                 // The inner lists are cleared before loading and cleared again after the merge.
                 // The second clear keeps only the saved list, so repeated updates start from a
                 // clean state.
-                taskItem.ClearTweetInnerList(mIsConcat: true, mIsSave: true, mIsThumbFile: true, mIsTmp2TlFile: true);
+                taskItem.ClearTweetInnerList(inner: true, innerAll: true, innerAd: true, innerAdAll: true);
                 taskItem.LoadInnerList();
                 taskItem.MergeTweetToAppList();
-                taskItem.ClearTweetInnerList(mIsConcat: false, mIsSave: true, mIsThumbFile: false, mIsTmp2TlFile: false);
+                taskItem.ClearTweetInnerList(inner: false, innerAll: true, innerAd: false, innerAdAll: false);
                 taskItem.mReqNtfChg = true;
                 taskItem.CallNtfTaskChange();
 

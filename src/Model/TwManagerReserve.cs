@@ -146,7 +146,7 @@ namespace twitterAPforSV.Model
         {
             string sClss = GetType().FullName;
             string sFn = System.Reflection.MethodInfo.GetCurrentMethod().Name;
-            string strLog = TwAppLogFmt(sClss, sFn);
+            string strLog = TwAppLogFmt(sClss, sFn, "");
             DlgTwModuleNotifyFunc orgNtf;
 
             // The end callback is detached while the base class shuts down so it cannot fire
@@ -352,22 +352,22 @@ namespace twitterAPforSV.Model
                     // Any value not listed here falls back to Direct.
                     switch (tskItm.mRecQuality)
                     {
-                        case SettingInfo.RecordingQuality.Direct:
+                        case SettingInfo.RecordingQuality.DIRECT:
                             parseData.recordingQuality = "ダイレクト";
                             break;
-                        case SettingInfo.RecordingQuality.Fine:
+                        case SettingInfo.RecordingQuality.FINE:
                             parseData.recordingQuality = "ファイン";
                             break;
-                        case SettingInfo.RecordingQuality.FineLong:
+                        case SettingInfo.RecordingQuality.FINE_LONG:
                             parseData.recordingQuality = "ファインロング";
                             break;
-                        case SettingInfo.RecordingQuality.Long:
+                        case SettingInfo.RecordingQuality.LONG:
                             parseData.recordingQuality = "ロング";
                             break;
-                        case SettingInfo.RecordingQuality.SemaFineLong:
+                        case SettingInfo.RecordingQuality.SEMI_FINE_LONG:
                             parseData.recordingQuality = "セミファインロング";
                             break;
-                        case SettingInfo.RecordingQuality.SuperLong:
+                        case SettingInfo.RecordingQuality.SUPER_LONG:
                             parseData.recordingQuality = "スーパーロング";
                             break;
                         default:

@@ -288,7 +288,7 @@ namespace twitterAPforSV.Model
                 var type = judgeType(wAppSrchData);
 
                 // 開始指定「無し」→終了する？
-                if (type == TaskType.None)
+                if (type == TaskType.Wait)
                 {
                     wMes = TwCommon.TwAppLogFmt(className, methodName,
                         $"ReqId[{RequestId}]:Wait指定です");

@@ -60,7 +60,7 @@ namespace twitterAPforSV.Model
             return rtnParam;
         }
 
-        public void SetErr(AppConst.ErrCode ercd, Exception ex, string descript)
+        public void SetErr(AppConst.ErrCode ercd, Exception ex = null, string descript = null)
         {
             // A null description leaves the earlier ErrDetail in place instead of clearing it.
             if (descript != null)

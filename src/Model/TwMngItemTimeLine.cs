@@ -405,7 +405,7 @@ namespace twitterAPforSV.Model
             TaskType taskType = TaskType.Live;
             switch (appSrchData.type)
             {
-                case AppData.SearchTweetData.ConnMode.Live:
+                case AppConst.SearchType.Play:
                     switch (appSrchData.status)
                     {
                         // Wait returns at once without a log, because playback resumes from the
@@ -437,11 +437,11 @@ namespace twitterAPforSV.Model
                             }
                             break;
                         case AppConst.SVStatus.TimeShiftAndRecoding:
-                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppData.SearchTweetData.ConnMode)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
+                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppConst.SearchType)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
                             AppLog.OutLog(AppLog.LogLevel.Info, logBuf);
                             throw new ArgumentException();
                         default:
-                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppData.SearchTweetData.ConnMode)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
+                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppConst.SearchType)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
                             AppLog.OutLog(AppLog.LogLevel.Info, logBuf);
                             throw new ArgumentException();
                     }
@@ -473,18 +473,18 @@ namespace twitterAPforSV.Model
                             }
                             break;
                         case AppConst.SVStatus.TimeShiftAndRecoding:
-                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppData.SearchTweetData.ConnMode)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
+                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppConst.SearchType)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
                             AppLog.OutLog(AppLog.LogLevel.Info, logBuf);
                             throw new ArgumentException();
                         default:
-                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppData.SearchTweetData.ConnMode)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
+                            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]", ((AppConst.SearchType)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString()));
                             AppLog.OutLog(AppLog.LogLevel.Info, logBuf);
                             throw new ArgumentException();
                     }
                     break;
             }
 
-            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]Out:[{2}]", ((AppData.SearchTweetData.ConnMode)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString(), ((TaskType)taskType).ToString()));
+            logBuf = TwCommon.TwAppLogFmt(selfNm, selfMethodNm, string.Format("In:[{0}-{1}]Out:[{2}]", ((AppConst.SearchType)appSrchData.type).ToString(), ((AppConst.SVStatus)appSrchData.status).ToString(), ((TaskType)taskType).ToString()));
             AppLog.OutLog(AppLog.LogLevel.Info, logBuf);
 
             return taskType;
