@@ -181,9 +181,27 @@ namespace twitterAPforSV.Model
             if (this.mIsDetectClimax && climaxList.Count > 0 && this.mNotifyClimaxDetect != null)
             {
                 // ツイート数の多い順
-                this.mNotifyClimaxDetect(climaxList.OrderByDescending(ch => ch.tweetCount).ToList());
+                // 通知は別スレッドで行う。通知先は停止処理と同じ排他を取るため、この検索のロック中に待つと停止処理と互いに待ち合う
+                this.mNotifyClimaxDetect.BeginInvoke(climaxList.OrderByDescending(ch => ch.tweetCount).ToList(),
+                                                     new AsyncCallback(NotifyClimaxDetectEnd), this.mNotifyClimaxDetect);
             }
             return ret;
+        }
+
+        /// <summary>
+        /// 盛り上がり検出通知の終了
+        /// </summary>
+        private static void NotifyClimaxDetectEnd(IAsyncResult ar)
+        {
+            try
+            {
+                ((NotifyClimaxDetect)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                AppLog.OutLog(AppLog.LogLevel.Error, "Error(AsyncCb):" + ex.MsgForLog());
+                AppLog.OutLog(AppLog.LogLevel.Debug, ex.ToString());
+            }
         }
     }
 }
