@@ -448,6 +448,11 @@ namespace twitterAPforSV
         public const ushort PLAY_TWEET_SEARCH_VECTOR_FUTURE = 2;
 
         /// <summary>
+        /// SmartVision API 正常終了値(S_OK)
+        /// </summary>
+        public const uint SV_SOK = 0;
+
+        /// <summary>
         /// リモート予約における予約通知メッセージの通知終了のID
         /// </summary>
         public const int ID_TW_REMOTE_RESERVE_NOTIFY_END                                = 0;
@@ -581,6 +586,7 @@ namespace twitterAPforSV
             ReTweet,                // リツイート時にエラー
             RegistFavorites,        // お気に入り登録時にエラー
             DeleteRecommend,        // ドラック＆ドロップにて推奨情報更新APIのエラー発生時（お試し予約も含む）
+            GetMyInfo,              // 自分のアカウント情報取得時にエラー
         }
 
         // 検索方法
@@ -657,6 +663,22 @@ namespace twitterAPforSV
             ErrAuth  = 9002,    // Twitter 認証エラー
             ErrNetWk = 9003,    // Twitterのレスポンスが遅い
             ErrWebSv = 9004,    // Twitter サーバーエラー
+            //番号【9100 ～ 9199】画面表示用（CommonProc.ToDisplayErrCodeで処理区分ごとに変換）
+            ErrTlGet      = 9100,   // つぶやき取得時 Twitter API エラー
+            ErrTlGet2     = 9101,   // つぶやき取得時 Twitter 認証エラー
+            ErrTlGet3     = 9102,   // つぶやき取得時 Twitter 応答・サーバーエラー
+            ErrTwUpdate   = 9110,   // つぶやき更新時 Twitter API エラー
+            ErrTwUpdate2  = 9111,   // つぶやき更新時 Twitter 認証エラー
+            ErrTwUpdate3  = 9112,   // つぶやき更新時 Twitter 応答・サーバーエラー
+            ErrReTw       = 9120,   // リツイート時 Twitter API エラー
+            ErrReTw2      = 9121,   // リツイート時 Twitter 認証エラー
+            ErrReTw3      = 9122,   // リツイート時 Twitter 応答・サーバーエラー
+            ErrFavRegist  = 9130,   // お気に入り登録時 Twitter API エラー
+            ErrFavRegist2 = 9131,   // お気に入り登録時 Twitter 認証エラー
+            ErrFavRegist3 = 9132,   // お気に入り登録時 Twitter 応答・サーバーエラー
+            ErrDelReco    = 9140,   // おすすめ削除時 Twitter API エラー
+            ErrDelReco2   = 9141,   // おすすめ削除時 Twitter 認証エラー
+            ErrDelReco3   = 9142,   // おすすめ削除時 Twitter 応答・サーバーエラー
             //番号【9999】エラー
             Err9999  = 9999     // エラー
         }

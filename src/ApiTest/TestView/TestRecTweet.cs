@@ -418,10 +418,11 @@ namespace twitterAPforSV.ApiTest.TestView
             AppData.ChannelData chData = new AppData.ChannelData();
             chData.tweetData = new List<AppData.TweetData>();
             srchTweetData.channelData.Add(chData);
-            UInt16 isNextTmp = isNext ? (UInt16)AppConst.PlaySearchMode.SERACH_FUTURE : (UInt16)AppConst.PlaySearchMode.SERACH_PAST;
-            // The TWEETID mask selects search by tweet ID, and the direction value is ORed into
-            // the low bits that PlaySearchTweetIDPast and PlaySearchTweetIDFuture test.
-            srchTweetData.playingSearchMode = (UInt32)(AppConst.PlaySearchModeMask.TWEETID) | isNextTmp; // tweetIDで検索
+            UInt16 isNextTmp = isNext ? AppConst.PLAY_TWEET_SEARCH_VECTOR_FUTURE : AppConst.PLAY_TWEET_SEARCH_VECTOR_PAST;
+            // The tweet-ID mode, shifted into the kind bits (16 and up) that PlaySearchModeTweetID
+            // tests, selects search by tweet ID, and the direction value is ORed into the low bits
+            // that PlaySearchTweetIDPast and PlaySearchTweetIDFuture test.
+            srchTweetData.playingSearchMode = ((UInt32)AppConst.PLAY_TWEET_SEARCH_MODE_TWEETID << 16) | isNextTmp; // tweetIDで検索
             srchTweetData.searchId = searchId;
             srchTweetData.readTweetCnt = readTweetCnt;
             srchTweetData.tweetExpanding = tweetExpanding;
