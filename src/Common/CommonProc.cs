@@ -944,6 +944,10 @@ namespace twitterAPforSV.Common
             /// </summary>
             KANA_DIFF = 0x04,
             /// <summary>
+            /// 空白区切りのAND検索をしない(キーワード全体で検索)
+            /// </summary>
+            NoSpaceAnd = 0x08,
+            /// <summary>
             /// 指定なし
             /// </summary>
             DEFAULT_SERCH_OPT = 0x00
@@ -1109,6 +1113,12 @@ namespace twitterAPforSV.Common
             {   // 指定なしの判定
                 targetWord = CommonProc.ToStrConv(targetWord, VbStrConv.Hiragana);
                 searchKeyword = CommonProc.ToStrConv(searchKeyword, VbStrConv.Hiragana);
+            }
+            // With NoSpaceAnd the whole keyword is searched as one.
+            if ((option & SearchOption.NoSpaceAnd) == SearchOption.NoSpaceAnd)
+            {
+                searchList = new string[] { searchKeyword };
+                return;
             }
             // Keywords are split on half-width and full-width spaces; repeated spaces give no
             // empty keywords. When FULL_HALF_DIFF is off, the Wide step has already turned
