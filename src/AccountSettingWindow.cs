@@ -132,7 +132,7 @@ namespace twitterAPforSV
                 {
                     row = mAccountTable.NewRow();
                     // A null screen name is shown as an empty string instead of being converted.
-                    row["ScreenName"] = list[i].screenName != null ? list[i].screenName.ToDispScreenName() : string.Empty;
+                    row["ScreenName"] = list[i].screenName != null ? CommonProc.ToDispScreenName(list[i].screenName) : string.Empty;
                     // Only "set" or "not set" is shown, never the stored password value.
                     row["Password"] = string.IsNullOrEmpty(list[i].password)
                                     ? mIsPassword[0] : mIsPassword[1];

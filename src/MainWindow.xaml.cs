@@ -982,7 +982,7 @@ namespace twitterAPforSV
                         // playback when the result is NoError or Warning.
                         if (searchTweetData.status == AppConst.SVStatus.TimeShift || searchTweetData.status == AppConst.SVStatus.Playing)
                         {
-                            if (searchTweetData.type == AppConst.TweetShowMode.AllChannel)
+                            if (searchTweetData.showMode == AppConst.TweetShowMode.AllChannel)
                             {
                                 if (param.ErrCode == AppConst.ErrCode.NoError || param.ErrCode == AppConst.ErrCode.Warning)
                                 {

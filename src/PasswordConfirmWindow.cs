@@ -33,7 +33,7 @@ namespace twitterAPforSV
             // enabled and the label stays empty.
             if (!string.IsNullOrEmpty(screenName) && password != null)
             {
-                this.mScreenName = screenName.ToDispScreenName();
+                this.mScreenName = CommonProc.ToDispScreenName(screenName);
                 this.mPassword = password;
             }
             else

@@ -159,7 +159,7 @@ namespace twitterAPforSV
                     ErrCode errNo = TwManagerSend.GetInstance().SendTweet(tweetingText,
                         myLoingScreenName, "", null);
 
-                    if (errNo == ErrCode.ERR_NONE)
+                    if (errNo == ErrCode.NoError)
                     {
                         // 成功
                         mTweetCnt++;
@@ -304,7 +304,7 @@ namespace twitterAPforSV
                                                             out pResult, out pException);
                 isEnd = true;
 
-                if (sResult == ErrCode.ERR_NONE)
+                if (sResult == ErrCode.NoError)
                 {
                     // At most 200 tweets come back from a single page, which is why the message
                     // says "max 200".
@@ -419,7 +419,7 @@ namespace twitterAPforSV
 
                     TwitterUtils util = new TwitterUtils();
                     ErrCode sResult = util.StatusesDestroy(id, trim_user, include_entities, ConsumerKey, ConsumerSecret, AccessToken, AccessTokenSecret, isSigend, out pResult, out pException);
-                    if (sResult == ErrCode.ERR_NONE)
+                    if (sResult == ErrCode.NoError)
                     {
                         i++;
                     }
@@ -435,7 +435,7 @@ namespace twitterAPforSV
                     mNotifyUserTLDel.Invoke(false, sErrMsg, UserTlInfo.text, iUnmatch, isErrorOccur);
 
                     // 成功したら TimeLineList から対象ツイートを削除
-                    if (sResult == ErrCode.ERR_NONE)
+                    if (sResult == ErrCode.NoError)
                     {
                         // A deleted tweet is taken out of the list and the index stepped back, so
                         // the next item, which moves into this slot, is not skipped. Failed tweets
@@ -517,7 +517,7 @@ namespace twitterAPforSV
                                                    ConsumerKey, ConsumerSecret, AccessToken, AccessTokenSecret,
                                                    false, out pResult, out pException);
 
-                    if (sResult == ErrCode.ERR_NONE)
+                    if (sResult == ErrCode.NoError)
                     {
                         // 成功
                         i++;
@@ -582,7 +582,7 @@ namespace twitterAPforSV
                                                null, null, ConsumerKey, ConsumerSecret, AccessToken, AccessTokenSecret,
                                                false, out pResult, out pException);
 
-                if (sResult == ErrCode.ERR_NONE)
+                if (sResult == ErrCode.NoError)
                 {
                     //一週間経過
                     DateTime date = DateTime.Now.AddDays(-7);

@@ -815,7 +815,7 @@ namespace twitterAPforSV
                     AppConst.ErrCode err = SettingInfo.GetInstance().Load();
 
                     // 失敗
-                    if (err != AppConst.ErrCode.Success)
+                    if (err != AppConst.ErrCode.NoError)
                     {
                         // The error code's name is used as the resource key for its message. If no
                         // such resource exists, the result text is null.
@@ -858,7 +858,7 @@ namespace twitterAPforSV
                     AppConst.ErrCode err = SettingInfo.GetInstance().Save();
 
                     // 失敗
-                    if (err != AppConst.ErrCode.Success)
+                    if (err != AppConst.ErrCode.NoError)
                     {
                         saveResult = Properties.Resources.ResourceManager.GetString(err.ToString());
                     }
@@ -897,7 +897,7 @@ namespace twitterAPforSV
                     AppConst.ErrCode err = SettingInfo.GetInstance().BackUp();
 
                     // 失敗
-                    if (err != AppConst.ErrCode.Success)
+                    if (err != AppConst.ErrCode.NoError)
                     {
                         backUpResult = Properties.Resources.ResourceManager.GetString(err.ToString());
                     }
