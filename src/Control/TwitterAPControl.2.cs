@@ -298,7 +298,7 @@ namespace twitterAPforSV.Control
             try
             {
                 ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
-                copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_UI_END_REQEST;
+                copyData.dwData = (ParseSVMessage.TWAP_UI << 16) | ParseSVMessage.TWAP_END;
                 copyData.cbData = 0;
                 copyData.lpData = (System.IntPtr)0;
 
@@ -352,7 +352,7 @@ namespace twitterAPforSV.Control
             try
             {
                 ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
-                copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_ADD_HASH;
+                copyData.dwData = ParseSVMessage.TWAP_ADD_HUSHTAG << 16;
                 // A null hashTag makes hashTag.Length throw after the BSTR call. The exception is
                 // only logged and nothing is queued.
                 System.IntPtr b = Marshal.StringToBSTR(hashTag);
@@ -402,8 +402,8 @@ namespace twitterAPforSV.Control
                 ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
                 UInt32 wParam = (UInt32)mode;
                 // The mode value is ORed into the low bits of the signal. This only works if the
-                // mode values do not overlap the signal bits of NOTIFY_CHANGE_TV_SHOW_LOGIC.
-                copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_CHANGE_TV_SHOW_LOGIC | wParam;
+                // mode values do not overlap the signal bits of TWAP_CHANGE_TWEET_VIEW.
+                copyData.dwData = (ParseSVMessage.TWAP_CHANGE_TWEET_VIEW << 16) | wParam;
                 copyData.cbData = 0;
 
                 copyData.lpData = (System.IntPtr)0;
@@ -624,9 +624,9 @@ namespace twitterAPforSV.Control
                 if (changeFlag)
                 {
                     ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
-                    // Both tag updates send the same NOTIFY_CHANGE_HASH signal with no payload, so
+                    // Both tag updates send the same TWAP_CHANGE_CHANNEL_HUSHTAG signal with no payload, so
                     // the receiver rereads all tags.
-                    copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_CHANGE_HASH;
+                    copyData.dwData = ParseSVMessage.TWAP_CHANGE_CHANNEL_HUSHTAG << 16;
                     copyData.cbData = 0; 
 
                     copyData.lpData = (System.IntPtr)0;
@@ -686,7 +686,7 @@ namespace twitterAPforSV.Control
                 if (changeFlag)
                 {
                     ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
-                    copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_CHANGE_HASH;
+                    copyData.dwData = ParseSVMessage.TWAP_CHANGE_CHANNEL_HUSHTAG << 16;
                     copyData.cbData = 0;
 
                     copyData.lpData = (System.IntPtr)0;
@@ -722,7 +722,7 @@ namespace twitterAPforSV.Control
             try
             {
                 ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
-                copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_SEARCH_REQUEST;
+                copyData.dwData = ParseSVMessage.TWAP_SERACH_REQUEST << 16;
                 copyData.cbData = 0;
 
                 SearchRequestData data = new SearchRequestData();
@@ -763,18 +763,18 @@ namespace twitterAPforSV.Control
         public void SearchRequest(ulong tweetID, AppConst.SearchVector vector)
         {
             AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName
-                + ".SearchRequest つぶやき検索要求（ツイートID）=" + tweetID.ToString() + ((vector == AppConst.SearchVector.PAST) ? "(過去)" : "(未来)"));
+                + ".SearchRequest つぶやき検索要求（ツイートID）=" + tweetID.ToString() + ((vector == AppConst.SearchVector.Past) ? "(過去)" : "(未来)"));
 
             try
             {
                 ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
-                copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_SEARCH_REQUEST;
+                copyData.dwData = ParseSVMessage.TWAP_SERACH_REQUEST << 16;
                 copyData.cbData = 0;
 
                 SearchRequestData data = new SearchRequestData();
                 // The ID flag is combined with exactly one direction flag: PAST for
                 // SearchVector.PAST, and FUTURE for every other value.
-                data.playingSearchMode = (uint)(TwitterAPToSV.PLAYING_SEARCH_MODE.ID | ((vector == AppConst.SearchVector.PAST)
+                data.playingSearchMode = (uint)(TwitterAPToSV.PLAYING_SEARCH_MODE.ID | ((vector == AppConst.SearchVector.Past)
                      ? TwitterAPToSV.PLAYING_SEARCH_MODE.PAST : TwitterAPToSV.PLAYING_SEARCH_MODE.FUTURE));
 
                 data.playingTime = DateTime.MinValue; // TweetIDが指定されるため設定不要なので、DateTime.MinValueを設定しておく
@@ -892,19 +892,19 @@ namespace twitterAPforSV.Control
         {
             AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName
                 + ".SearchKeywordRequest 録画済みツイートキーワード検索要求（ツイートID指定））="
-                + tweetID.ToString() + ((vector == AppConst.SearchVector.PAST) ? "(過去)" : "(未来)")
+                + tweetID.ToString() + ((vector == AppConst.SearchVector.Past) ? "(過去)" : "(未来)")
                 + "読込ツイート数 =" + readTweetCnt + (tweetExpanding? "(指定番組のツイート)":"(1番組1ツイート)")
                 + (tweetExpanding ? "(SVDファイルパス) =" + svdPath : "") ) ;
 
             try
             {
                 ParseSVMessage.COPYDATASTRUCT copyData = new ParseSVMessage.COPYDATASTRUCT();
-                copyData.dwData = (uint)ParseSVMessage.COPYDATASIG.NOTIFY_SEARCH_KEYWORD_REQUEST;
+                copyData.dwData = ParseSVMessage.TWAP_SEARCH_KEYWORD_REQUEST << 16;
                 copyData.cbData = 0;
 
                 SearchKeywordRequestData data = new SearchKeywordRequestData();
 
-                data.playingSearchMode = (uint)(TwitterAPToSV.PLAYING_SEARCH_MODE.ID | ((vector == AppConst.SearchVector.PAST)
+                data.playingSearchMode = (uint)(TwitterAPToSV.PLAYING_SEARCH_MODE.ID | ((vector == AppConst.SearchVector.Past)
                     ? TwitterAPToSV.PLAYING_SEARCH_MODE.PAST : TwitterAPToSV.PLAYING_SEARCH_MODE.FUTURE));
 
                 data.searchId = tweetID;

@@ -250,7 +250,7 @@ namespace twitterAPforSV.Control
 
                             ParseSVMessage.COPYDATASTRUCT data = new ParseSVMessage.COPYDATASTRUCT();
 
-                            data.dwData = (uint)ParseSVMessage.enumMessageKind.NtfTwitterApAdjPaused;
+                            data.dwData = ParseSVMessage.TWAP_CHANGE_TIMESHIFT_START << 16;
                             // The date string is passed as a BSTR and cbData counts UTF-16 bytes,
                             // two per character, without the terminator. For example, a
                             // 19-character string gives 38 bytes. Whatever dequeues this entry

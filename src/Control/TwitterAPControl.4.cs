@@ -389,7 +389,7 @@ namespace twitterAPforSV.Control
                                                 backupPlayInfo.timeshiftStart = startPlayInfo.timeshiftStart;
                                                 backupPlayInfo.recodingStart = startPlayInfo.recodingStart;
                                                 backupPlayInfo.totalRecTime = startPlayInfo.totalRecTime;
-                                                int index = this.GetStatusListIndex(mPlayingList, this.mActiveTuner);
+                                                int index = this.GetStatusListIndex(mPlayingList, mActiveTuner);
                                                 // This log only checks that the entry at the tuner's
                                                 // index is the object that was just rewritten.
                                                 AppLog.OutLog(AppLog.LogLevel.Debug, string.Format("mPlayingList[{0}] 書き換え : {1}", index, mPlayingList[index].Equals(backupPlayInfo) ? "成功" : "失敗"));
@@ -407,13 +407,11 @@ namespace twitterAPforSV.Control
                                     AddStartPlayList(startPlayInfo);
                                     StopSearchForPlayingThreadStart(StopSearchType.StartPlay, startPlayInfo);
                                     var dispatcher = Application.Current.Dispatcher;
-                                    // The first tab is selected, and the started-play window is
-                                    // given the recording start time, which applies for
-                                    // time-shift.
+                                    // The UI is reset for the new status and file, as for a
+                                    // change of display mode.
                                     dispatcher.Invoke(() =>
                                     {
-                                        mShowTweetWindow.ChangeTab(0, 0);
-                                        mStartPlayedWindow.WaitingPlayTimeShift(startPlayInfo.recodingStart);
+                                        mResetUI(startPlayInfo.status, startPlayInfo.filePath);
                                     });
                                     break;
 
@@ -523,7 +521,7 @@ namespace twitterAPforSV.Control
                                         {
                                             try
                                             {
-                                                SVStatusInfomation rewriteStatusItem = GetStatusItem(mPlayingList, this.mActiveTuner);
+                                                SVStatusInfomation rewriteStatusItem = GetStatusItem(mPlayingList, mActiveTuner);
                                                 TwitterAPControlData ctrlData = TwitterAPControlData.GetInstance();
                                                 // A list ID of -1 means that search list does not
                                                 // exist, so only the lists that do exist get the
@@ -577,7 +575,7 @@ namespace twitterAPforSV.Control
 
                                     AppLog.OutLog(AppLog.LogLevel.Info,
                                         string.Format("    mPlayList.Count={0}, playInfo={1}, 視聴チューナ={2}",
-                                        this.mPlayingList.Count, playInfo == null ? "Null" : "NotNull", mActiveTuner));
+                                        mPlayingList.Count, playInfo == null ? "Null" : "NotNull", mActiveTuner));
 
                                     // With no playing entry for the active tuner, the entry is
                                     // built from GetPlayStatus. If that call fails, a default
@@ -612,7 +610,7 @@ namespace twitterAPforSV.Control
                                         // An existing entry takes mTweetShowMode instead of
                                         // changedShowMode, while a newly built one takes
                                         // changedShowMode.
-                                        playInfo.showMode = this.mTweetShowMode;
+                                        playInfo.showMode = mTweetShowMode;
                                     }
 
                                     string id = string.Empty;
@@ -677,7 +675,7 @@ namespace twitterAPforSV.Control
                                     // a ChangeTimeShiftStart update.
                                     if (mActivePlayStatus == AppConst.SVStatus.TimeShift)
                                     {
-                                        SVStatusInfomation rewriteStatusItem = GetStatusItem(mPlayingList, this.mActiveTuner);
+                                        SVStatusInfomation rewriteStatusItem = GetStatusItem(mPlayingList, mActiveTuner);
                                         if (rewriteStatusItem != null)
                                         {
                                             TwitterAPControlData ctrlData = TwitterAPControlData.GetInstance();
@@ -711,7 +709,7 @@ namespace twitterAPforSV.Control
                                     if ((mActivePlayStatus == AppConst.SVStatus.TimeShift) ||
                                         (mActivePlayStatus == AppConst.SVStatus.Playing))
                                     {
-                                        SVStatusInfomation rewriteStatusItem = GetStatusItem(mPlayingList, this.mActiveTuner);
+                                        SVStatusInfomation rewriteStatusItem = GetStatusItem(mPlayingList, mActiveTuner);
                                         if (rewriteStatusItem != null)
                                         {
 

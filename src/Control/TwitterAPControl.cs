@@ -693,6 +693,7 @@ namespace twitterAPforSV.Control
 					//バトンパスされてデータは参照できなくなるので、データ用バッファを生成してコピー
 					byte[] bytetmp = new byte[copyData.cbData];
 					Marshal.Copy(copyData.lpData, bytetmp, 0, (int)copyData.cbData);
+					copyDataStock.cbData = copyData.cbData;
 					copyDataStock.lpData = Marshal.AllocHGlobal((int)copyData.cbData);
 					Marshal.Copy(bytetmp, 0, copyDataStock.lpData, (int)copyData.cbData);
 				}
