@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Reflection;
 
 using twitterAPforSV.Common;
+using twitterAPforSV.Model.TwUtils;
 
 namespace twitterAPforSV.Model
 {
@@ -133,6 +135,26 @@ namespace twitterAPforSV.Model
             // Example: an InvalidOperationException with message "x" gives
             // "(System.InvalidOperationException)x".
             return $"({target.GetType().FullName}){target.Message}";
+        }
+
+        /// <summary>
+        /// 値がある時だけ、書式に当てはめたパラメータを追加する
+        /// </summary>
+        /// <param name="target">パラメータ("名前=値")のリスト</param>
+        /// <param name="format">書式 (例 "count={0}")</param>
+        /// <param name="value">値。null ならば追加しない</param>
+        public static void ChkAdd(this ArrayList target, string format, object value)
+        {
+            if (value == null)
+            {
+                return;
+            }
+            // bool は API の書式 (true/false) にする
+            if (value is bool)
+            {
+                value = ((bool)value) ? "true" : "false";
+            }
+            target.Add(string.Format(format, value));
         }
     }
 }

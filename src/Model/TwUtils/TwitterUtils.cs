@@ -925,7 +925,10 @@ namespace twitterAPforSV.Model.TwUtils
 
         /* Twitter API static constants */
 
-        private const string TWITTER_API_BASE = "https://api.twitter.com";
+        /// <summary>
+        /// OAuthTwitter also builds the oauth/* addresses from this base.
+        /// </summary>
+        internal const string TWITTER_API_BASE = "https://api.twitter.com";
         /// <summary>
         /// Every endpoint built by CreateEndPointURL embeds this version string. The filter
         /// endpoint formats it in separately.
