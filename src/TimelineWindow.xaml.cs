@@ -721,7 +721,7 @@ namespace twitterAPforSV
                     {
                         var setting = SettingInfo.GetInstance();
                         List<SettingInfo.TagHistory> tagHistoryList = null;
-                        setting.AddTagHistoryData(themeTag, out tagHistoryList);
+                        setting.AddTagHistoryData(themeTag, ref tagHistoryList);
                         setting.Save();
 
                         // Clearing the flag and recording the saved text means an unchanged box
@@ -922,7 +922,7 @@ namespace twitterAPforSV
                 else if (mSvStatus == AppConst.SVStatus.Playing)
                 {
                     // 録画再生中には、テーマタグ履歴利用フラグの更新をする。
-                    if (SetRecordPlayThemeTag(history, isUse) == ResultStatus.Success)
+                    if (SetRecordPlayThemeTag(history, isUse) == AppConst.ErrCode.NoError)
                     {
                         // After a playback tag flag changes, posts are requested again. The
                         // request starts from the newest loaded post's time, or from the play time

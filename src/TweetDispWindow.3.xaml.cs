@@ -32,11 +32,11 @@ namespace twitterAPforSV
 
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat("{0}.UpdateTimeLineTweet ", this.GetType().FullName);
-                if (srchTweetData.channelData[srchTweetData.currentChannelNo].tweetData.Count > 0)
+                if (srchTweetData.channelData[(int)srchTweetData.currentChannelNo].tweetData.Count > 0)
                 {
                     sb.AppendFormat("id=[{0}]-[{1}]"
-                        , srchTweetData.channelData[srchTweetData.currentChannelNo].tweetData[0].id.ToString()
-                        , srchTweetData.channelData[srchTweetData.currentChannelNo].tweetData[srchTweetData.channelData[srchTweetData.currentChannelNo].tweetData.Count - 1].id.ToString());
+                        , srchTweetData.channelData[(int)srchTweetData.currentChannelNo].tweetData[0].id.ToString()
+                        , srchTweetData.channelData[(int)srchTweetData.currentChannelNo].tweetData[srchTweetData.channelData[(int)srchTweetData.currentChannelNo].tweetData.Count - 1].id.ToString());
                 }
                 else
                 {
@@ -53,7 +53,7 @@ namespace twitterAPforSV
 
                 DateTime current = DateTime.Now;
 
-                int currentCannel = srchTweetData.currentChannelNo;
+                int currentCannel = (int)srchTweetData.currentChannelNo;
                 string broadcastingStation = srchTweetData.channelData[currentCannel].broadcastingStation;       // 変更有りチャネルの放送局名
                 string defaultHashTag = srchTweetData.channelData[currentCannel].defaultHashTag;                 // デフォルトのハッシュタグ
                 if (!string.IsNullOrEmpty(broadcastingStation))
@@ -92,13 +92,13 @@ namespace twitterAPforSV
                 if (mSvStatus != AppConst.SVStatus.Playing)
                 {
                     // The main window is updated only when the default hashtag actually changes.
-                    if (mHashTag1 != srchTweetData.channelData[srchTweetData.currentChannelNo].defaultHashTag)
+                    if (mHashTag1 != srchTweetData.channelData[(int)srchTweetData.currentChannelNo].defaultHashTag)
                     {
-                        mMainWnd.UpdateDisplayHashTag(srchTweetData.channelData[srchTweetData.currentChannelNo].defaultHashTag, srchTweetData.channelData[srchTweetData.currentChannelNo].hashTag2.presentTag);
+                        mMainWnd.UpdateDisplayHashTag(srchTweetData.channelData[(int)srchTweetData.currentChannelNo].defaultHashTag, srchTweetData.channelData[(int)srchTweetData.currentChannelNo].hashTag2.presentTag);
                     }
 
-                    mHashTag1 = srchTweetData.channelData[srchTweetData.currentChannelNo].defaultHashTag;
-                    mHashTag2 = srchTweetData.channelData[srchTweetData.currentChannelNo].hashTag2.presentTag;  // ツイート画面上部のハッシュタグ表記
+                    mHashTag1 = srchTweetData.channelData[(int)srchTweetData.currentChannelNo].defaultHashTag;
+                    mHashTag2 = srchTweetData.channelData[(int)srchTweetData.currentChannelNo].hashTag2.presentTag;  // ツイート画面上部のハッシュタグ表記
                 }
 
                 UpdateDispTagList();
@@ -140,7 +140,7 @@ namespace twitterAPforSV
                                 return;
                             }
 
-                            timeline = srchTweetData.channelData[srchTweetData.currentChannelNo].tweetData;
+                            timeline = srchTweetData.channelData[(int)srchTweetData.currentChannelNo].tweetData;
 
                             // A search that returns nothing shows a notice that closes
                             // automatically, then hands focus back to the list.
@@ -178,7 +178,7 @@ namespace twitterAPforSV
                     // and the merged list all agree that there is nothing to show. In time shift
                     // with no hashtag of any kind, the notice asks the user to enter a hashtag
                     // instead.
-                    if (srchTweetData.channelData[srchTweetData.currentChannelNo].tweetData.Count == 0 && srchTweetData.PlaySearchModePlayTime() && mTweetList.Count == 0)
+                    if (srchTweetData.channelData[(int)srchTweetData.currentChannelNo].tweetData.Count == 0 && srchTweetData.PlaySearchModePlayTime() && mTweetList.Count == 0)
                     {
                         lbTimeline.Items.Clear();
 
@@ -256,7 +256,7 @@ namespace twitterAPforSV
                             }
                         }
                     }
-                    else if (margeResult.mType == TweetMargeResult.MargeType.Prev)    // 前挿入 or 後スライド有り
+                    else if (margeResult.mType == TweetMargeResult.MargeType.Before)    // 前挿入 or 後スライド有り
                     {
                         // During playback, new rows go just above the jump entry, which is the
                         // last item. timelineIndex moves forward so the rows stay in ascending

@@ -29,12 +29,12 @@ namespace twitterAPforSV
         {
             mIsOldRecFile = false;
 
-            // RecordTagInfo is a struct-like holder that LoadRecordTag overwrites through its out
+            // RecordTagInfo is a struct-like holder that LoadRecordTag overwrites through its ref
             // parameter, so the fields read below come from that call even when it reports an
             // error.
             SettingInfo.RecordTagInfo recordTagInfo = new SettingInfo.RecordTagInfo();
             // タグ情報取得
-            AppConst.ErrCode errCode = TwManagerTimeLine.GetInstance().LoadRecordTag(svdPath, out recordTagInfo);
+            AppConst.ErrCode errCode = TwManagerTimeLine.GetInstance().LoadRecordTag(svdPath, ref recordTagInfo);
             // Err0003 marks a recording made by the older quality record tool that does not
             // support multiple tags; it sets mIsOldRecFile instead of being logged as an error.
             if ( errCode == AppConst.ErrCode.Err0003 )
@@ -42,7 +42,7 @@ namespace twitterAPforSV
                 // 複数タグ未対応の品質レコードツール生成ファイル
                 mIsOldRecFile = true;
             }
-            else if ( errCode != AppConst.ErrCode.Success )
+            else if ( errCode != AppConst.ErrCode.NoError )
             {
                 // The log text names ChangeWindowTag(Playing), not this method, so searches in the
                 // log must use that string.
@@ -571,7 +571,7 @@ namespace twitterAPforSV
                 // that other writers cannot interleave.
                 using ( SettingInfoMutex mutex = new SettingInfoMutex() )
                 {
-                    setting.GetFontSize(out fontSize);
+                    setting.GetFontSize(ref fontSize);
                     if ( fontSize != newSize )
                     {
                         setting.SetFontSize(ref newSize);
@@ -730,7 +730,7 @@ namespace twitterAPforSV
                             // success.
                             AppConst.ErrCode errCode = TwManagerRecommend.GetInstance().Destroy(accountName, tweetId);
                             mMainWnd.DispError(errCode, AppConst.ErrCase.DeleteRecommend);
-                            if ( errCode == AppConst.ErrCode.Success )
+                            if ( errCode == AppConst.ErrCode.NoError )
                             {
                                 lbRecommend.Items.RemoveAt(index);
                                 // メニュー使用可否設定
@@ -783,7 +783,7 @@ namespace twitterAPforSV
                     SettingInfo.FilterData search = new SettingInfo.FilterData();
 
                     // フィルタ情報取得
-                    setting.GetFilterData(out search);
+                    setting.GetFilterData(ref search);
 
                     // データの追加
                     if ( mCurrentShowMode == AppConst.TweetShowMode.SceneSearch )
@@ -795,7 +795,7 @@ namespace twitterAPforSV
                             // with no space-AND splitting, so only an identical keyword counts as
                             // already registered. Example: "abc" is a duplicate of "abc", but not
                             // of "ABC" or of "abcd".
-                            twitterAPforSV.Common.CommonProc.SearchOption opt = twitterAPforSV.Common.CommonProc.SearchOption.NoSpaceAnd | twitterAPforSV.Common.CommonProc.SearchOption.StrictCase;
+                            twitterAPforSV.Common.CommonProc.SearchOption opt = twitterAPforSV.Common.CommonProc.SearchOption.NoSpaceAnd | twitterAPforSV.Common.CommonProc.SearchOption.UPPER_LOWER_DIFF;
                             if ( keyword.Length == mSelectString.Length && twitterAPforSV.Common.CommonProc.SearchKeyword(keyword, mSelectString, opt).Count() > 0 )
                             {
                                 // On a duplicate the method returns inside the using block, so the
@@ -869,7 +869,7 @@ namespace twitterAPforSV
                     SettingInfo.FilterData search = new SettingInfo.FilterData();
 
                     // フィルタ情報取得
-                    setting.GetFilterData(out search);
+                    setting.GetFilterData(ref search);
 
                     // データの追加
                     if ( mCurrentShowMode == AppConst.TweetShowMode.SceneSearch )
@@ -1053,7 +1053,7 @@ namespace twitterAPforSV
                 string accountName = mMainWnd.LoginAccount;
                 AppConst.ErrCode ret = TwManagerSend.GetInstance().SendRetweet(accountName, id);
                 // Only failures are reported; a successful retweet gives no message.
-                if ( ret != AppConst.ErrCode.Success )
+                if ( ret != AppConst.ErrCode.NoError )
                 {
                     mMainWnd.DispError(ret, AppConst.ErrCase.ReTweet);
                 }
@@ -1087,7 +1087,7 @@ namespace twitterAPforSV
 
                 string accountName = mMainWnd.LoginAccount;
                 AppConst.ErrCode ret = TwManagerSend.GetInstance().SendFavorites(accountName, id);
-                if ( ret != AppConst.ErrCode.Success )
+                if ( ret != AppConst.ErrCode.NoError )
                 {
                     mMainWnd.DispError(ret, AppConst.ErrCase.RegistFavorites);
                 }

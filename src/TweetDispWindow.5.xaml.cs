@@ -772,7 +772,7 @@ namespace twitterAPforSV
                 // playback selects Count - 2, the last real post, rather than Count - 1.
                 if (mSvStatus == AppConst.SVStatus.Playing)
                 {
-                    SetTimelineEmptyData(forTimeline: true);
+                    SetTimelineEmptyData(lastAdd: true);
                 }
 
                 // A past search starts from the top of the new list and a forward search from its
@@ -938,20 +938,20 @@ namespace twitterAPforSV
                         else
                         {
                             bool ret = false;
-                            // When isNext is true, loading starts from the last post's id with the
-                            // default direction. Otherwise it starts from the first post's id with
-                            // isNext set.
+                            // When isNext is true, loading starts from the last post's id toward the
+                            // past. Otherwise it starts from the first post's id with isNext set.
+                            // Both requests are forced past the duplicate-request check.
                             if (isNext)
                             {
                                 AppLog.OutLog(AppLog.LogLevel.Info, "ツイートロード指示　キーワード検索処理（過去）");
                                 ret = RequestTweetDataToControl(
-                                    false, DateTime.MinValue, mTweetList[mTweetList.Count - 1].id, searchKeyword: true);
+                                    false, DateTime.MinValue, mTweetList[mTweetList.Count - 1].id, isNext: false, forceRead: true);
                             }
                             else
                             {
                                 AppLog.OutLog(AppLog.LogLevel.Info, "ツイートロード指示　キーワード検索処理（未来）");
                                 ret = RequestTweetDataToControl(
-                                    false, DateTime.MinValue, mTweetList[0].id, isNext: true, searchKeyword: true);
+                                    false, DateTime.MinValue, mTweetList[0].id, isNext: true, forceRead: true);
                             }
                             // A failed load request ends the search with the keyword kept and
                             // shows the not-found message.

@@ -115,13 +115,13 @@ namespace twitterAPforSV
 
             switch (this.mTweetData.showMode)
             {
-                case Common.AppConst.TweetShowMode.Sequential:
+                case AppConst.TweetShowMode.Sequential:
                     this.UpdateTimeLineTweet(this.mTweetData);
                     break;
-                case Common.AppConst.TweetShowMode.AllChannel:
+                case AppConst.TweetShowMode.AllChannel:
                     this.UpdateAllChannelTweet(this.mTweetData);
                     break;
-                case Common.AppConst.TweetShowMode.Recommend:
+                case AppConst.TweetShowMode.Recommend:
                     this.UpdateRecommend(this.mTweetData);
                     break;
             }
@@ -266,7 +266,7 @@ namespace twitterAPforSV
 
             switch (mCurrentShowMode)
             {
-                case Common.AppConst.TweetShowMode.Sequential:
+                case AppConst.TweetShowMode.Sequential:
                     if (mContextMenuTimeline.IsOpen)
                     {
                         mContextMenuTimeline.IsOpen = false;
@@ -278,7 +278,7 @@ namespace twitterAPforSV
                         mContextMenuTimeline.IsOpen = true;
                     }
                     break;
-                case Common.AppConst.TweetShowMode.AllChannel:
+                case AppConst.TweetShowMode.AllChannel:
                     if (mContextMenuAllChannel.IsOpen)
                     {
                         mContextMenuAllChannel.IsOpen = false;
@@ -287,7 +287,7 @@ namespace twitterAPforSV
                         mContextMenuAllChannel.IsOpen = true;
                     }
                     break;
-                case Common.AppConst.TweetShowMode.SceneSearch:
+                case AppConst.TweetShowMode.SceneSearch:
                     {
                         // Scene search has separate menus for the expanded and collapsed search
                         // states.
