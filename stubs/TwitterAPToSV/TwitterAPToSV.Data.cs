@@ -10,8 +10,10 @@ namespace twitterAPforSV
     public partial class TwitterAPToSV
     {
         #region データ
-        // ジャンル（呼び出し側の SettingInfo.GenreType の値）
-        private const int NEWS = 1, SPORTS = 2, INFOMATION = 3, DRAMA = 4, MUSIC = 5, VARIETY = 6, MOVIE = 7, ANIMATION = 8, CULTURE = 9, HOBY = 11, OTHERS = 13;
+        // ジャンル
+        private const SettingInfo.GenreType NEWS = SettingInfo.GenreType.News, SPORTS = SettingInfo.GenreType.Sports, INFOMATION = SettingInfo.GenreType.Infomation,
+            DRAMA = SettingInfo.GenreType.Drama, MUSIC = SettingInfo.GenreType.Music, VARIETY = SettingInfo.GenreType.Variety, MOVIE = SettingInfo.GenreType.Movie,
+            ANIMATION = SettingInfo.GenreType.Animation, CULTURE = SettingInfo.GenreType.Culture, HOBY = SettingInfo.GenreType.Hoby, OTHERS = SettingInfo.GenreType.Others;
 
         /// <summary>
         /// 1日の番組枠（放送日の0時からの分、長さ：分）。放送日は5時に始まり翌5時に終わる。
@@ -73,7 +75,7 @@ namespace twitterAPforSV
             public ushort transportStreamId;
             public ushort serviceId;
             public string name;
-            public int[] genres;
+            public SettingInfo.GenreType[] genres;
             public string[] titles;
 
             /// <param name="programs">番組枠ごとのジャンルと番組名</param>
@@ -86,7 +88,7 @@ namespace twitterAPforSV
                 this.transportStreamId = transportStreamId;
                 this.serviceId = serviceId;
                 this.name = name;
-                genres = programs.Where((item, i) => i % 2 == 0).Cast<int>().ToArray();
+                genres = programs.Where((item, i) => i % 2 == 0).Cast<SettingInfo.GenreType>().ToArray();
                 titles = programs.Where((item, i) => i % 2 == 1).Cast<string>().ToArray();
             }
         }
@@ -97,7 +99,7 @@ namespace twitterAPforSV
             public DateTime start;
             public int minutes;
             public string title;
-            public int genre;
+            public SettingInfo.GenreType genre;
         }
 
         private class VideoEntry

@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using twitterAPforSV.Control;
+using twitterAPforSV.Model;
 
 namespace twitterAPforSV
 {
@@ -299,18 +301,11 @@ namespace twitterAPforSV
         /// <summary>
         /// 番組表から録画できる（終了前の）番組を検索する
         /// useFlags Bit1:番組名 Bit2:日付 Bit3:開始時刻 Bit4:ソース Bit5:ネットワークID/サービスID が有効
-        /// startTime は呼び出し側の SYSTEMTIME 構造体（wYear, wMonth, wDay, wHour, wMinute を読む）
         /// </summary>
-        public uint SearchProgram<TSystemTime>(string titleName, TSystemTime startTime, uint sourceId, ushort networkId, ushort serviceId, uint useFlags, out List<TwitRsvInfo> programList)
-            where TSystemTime : struct
+        public uint SearchProgram(string titleName, MarshalTool.SYSTEMTIME startTime, uint sourceId, ushort networkId, ushort serviceId, uint useFlags, out List<TwitRsvInfo> programList)
         {
             programList = new List<TwitRsvInfo>();
             DateTime now = DateTime.Now;
-            ushort year = ReadField<ushort>(startTime, "wYear");
-            ushort month = ReadField<ushort>(startTime, "wMonth");
-            ushort day = ReadField<ushort>(startTime, "wDay");
-            ushort hour = ReadField<ushort>(startTime, "wHour");
-            ushort minute = ReadField<ushort>(startTime, "wMinute");
 
             foreach (ChannelEntry channel in CHANNELS)
             {
@@ -328,11 +323,11 @@ namespace twitterAPforSV
                     {
                         continue;
                     }
-                    if ((useFlags & 0x02) != 0 && (program.start.Year != year || program.start.Month != month || program.start.Day != day))
+                    if ((useFlags & 0x02) != 0 && (program.start.Year != startTime.wYear || program.start.Month != startTime.wMonth || program.start.Day != startTime.wDay))
                     {
                         continue;
                     }
-                    if ((useFlags & 0x04) != 0 && (program.start.Hour != hour || program.start.Minute != minute))
+                    if ((useFlags & 0x04) != 0 && (program.start.Hour != startTime.wHour || program.start.Minute != startTime.wMinute))
                     {
                         continue;
                     }
@@ -519,55 +514,48 @@ namespace twitterAPforSV
         }
 
         /// <summary>
-        /// 録画番組の一覧（視聴状態・録画日・ジャンルで絞る）
-        /// lookType 0:すべて 1:未視聴 2:視聴済み、recordDateType 0:すべて 1:1週間 2:4週間、genreType 0:すべて
-        /// targetList と playStatusList は呼び出し側の型（mServiceName, mProgramName, mStartTime, mSvdPath と
-        /// mSvdPath, mLooked を書く）。targetCnt は対象録画に記録されたつぶやき件数の合計。
+        /// 録画番組の一覧（視聴状態・録画日（1週間、4週間）・ジャンルで絞る）
+        /// targetCnt は対象録画に記録されたつぶやき件数の合計。
         /// </summary>
-        public uint GetVideoList<TTarget, TPlayStatus>(bool finishedOnly, Enum lookType, Enum recordDateType, Enum genreType,
-            out uint targetCnt, out List<TTarget> targetList, ref List<TPlayStatus> playStatusList)
-            where TTarget : new()
-            where TPlayStatus : new()
+        public uint GetVideoList(bool finishedOnly, SettingInfo.LookType lookType, SettingInfo.RecordDateType recordDateType, SettingInfo.GenreType genreType,
+            out uint targetCnt, out List<TwManagerRecTweetSearch.TargetInfo> targetList, ref List<AppData.RecSearchSvdPlayStatus> playStatusList)
         {
             lock (mLock)
             {
                 targetCnt = 0;
-                targetList = new List<TTarget>();
-                playStatusList = new List<TPlayStatus>();
+                targetList = new List<TwManagerRecTweetSearch.TargetInfo>();
+                playStatusList = new List<AppData.RecSearchSvdPlayStatus>();
                 DateTime now = DateTime.Now;
-                int look = Convert.ToInt32(lookType);
-                int recordDate = Convert.ToInt32(recordDateType);
-                int genre = Convert.ToInt32(genreType);
                 foreach (VideoEntry video in mVideos)
                 {
                     if (finishedOnly && EndOf(video.program) > now)
                     {
                         continue;
                     }
-                    if ((look == 1 && video.looked) || (look == 2 && !video.looked))
+                    if ((lookType == SettingInfo.LookType.UnLook && video.looked) || (lookType == SettingInfo.LookType.Looked && !video.looked))
                     {
                         continue;
                     }
-                    if ((recordDate == 1 && video.program.start < now.AddDays(-7)) || (recordDate == 2 && video.program.start < now.AddDays(-28)))
+                    if ((recordDateType == SettingInfo.RecordDateType.Week && video.program.start < now.AddDays(-7)) || (recordDateType == SettingInfo.RecordDateType.Month && video.program.start < now.AddDays(-28)))
                     {
                         continue;
                     }
-                    if (genre != 0 && video.program.genre != genre)
+                    if (genreType != SettingInfo.GenreType.All && video.program.genre != genreType)
                     {
                         continue;
                     }
 
-                    object target = new TTarget();
-                    WriteField(target, "mServiceName", video.channel.name);
-                    WriteField(target, "mProgramName", video.program.title);
-                    WriteField(target, "mStartTime", video.program.start);
-                    WriteField(target, "mSvdPath", video.svdPath);
-                    targetList.Add((TTarget)target);
+                    TwManagerRecTweetSearch.TargetInfo target = new TwManagerRecTweetSearch.TargetInfo();
+                    target.mServiceName = video.channel.name;
+                    target.mProgramName = video.program.title;
+                    target.mStartTime = video.program.start;
+                    target.mSvdPath = video.svdPath;
+                    targetList.Add(target);
 
-                    object playStatus = new TPlayStatus();
-                    WriteField(playStatus, "mSvdPath", video.svdPath);
-                    WriteField(playStatus, "mLooked", video.looked);
-                    playStatusList.Add((TPlayStatus)playStatus);
+                    AppData.RecSearchSvdPlayStatus playStatus = new AppData.RecSearchSvdPlayStatus();
+                    playStatus.mSvdPath = video.svdPath;
+                    playStatus.mLooked = video.looked;
+                    playStatusList.Add(playStatus);
 
                     uint tweetCnt;
                     if (mTweetCounts.TryGetValue(video.svdPath, out tweetCnt))
@@ -889,16 +877,6 @@ namespace twitterAPforSV
             info.sCmn.wMedia = channel.networkId;
             info.sCmn.wChannel = channel.serviceId;
             return info;
-        }
-
-        private static T ReadField<T>(object record, string name)
-        {
-            return (T)record.GetType().GetField(name).GetValue(record);
-        }
-
-        private static void WriteField(object record, string name, object value)
-        {
-            record.GetType().GetField(name).SetValue(record, value);
         }
         #endregion
     }
