@@ -407,11 +407,13 @@ namespace twitterAPforSV.Control
                                     AddStartPlayList(startPlayInfo);
                                     StopSearchForPlayingThreadStart(StopSearchType.StartPlay, startPlayInfo);
                                     var dispatcher = Application.Current.Dispatcher;
-                                    // The UI is reset for the new status and file, as for a
-                                    // change of display mode.
+                                    // The first tab is selected, and the started-play window is
+                                    // given the recording start time, which applies for
+                                    // time-shift.
                                     dispatcher.Invoke(() =>
                                     {
-                                        mResetUI(startPlayInfo.status, startPlayInfo.filePath);
+                                        mNotifyChangeShowTab(AppConst.TweetShowMode.Sequential);
+                                        mReviseTime(startPlayInfo.recodingStart, DateTime.Now);
                                     });
                                     break;
 
