@@ -143,7 +143,7 @@ namespace twitterAPforSV.Control
                 // No time correction is done during live or static viewing. Only recorded and
                 // time-shift playback map the play position to an absolute time.
                 if (mActivePlayStatus == AppConst.SVStatus.Live ||
-                    mActivePlayStatus == AppConst.SVStatus.Static)
+                    mActivePlayStatus == AppConst.SVStatus.Wait)
                 {
                     Thread.Sleep(100);
                     continue;
