@@ -81,7 +81,7 @@ namespace twitterAPforSV
 
             public string ToView(SettingInfo.LookType e)
             {
-                return e.ToStringExt();
+                return SettingInfo.ToStringExt(e);
             }
 
             public SettingInfo.LookType ToValue(string view, List<LookTypeInfo> list)
@@ -117,7 +117,7 @@ namespace twitterAPforSV
 
             public string ToView(SettingInfo.RecordDateType value)
             {
-                return value.ToStringExt();
+                return SettingInfo.ToStringExt(value);
             }
 
             public SettingInfo.RecordDateType ToValue(string view, List<RecordDateTypeInfo> list)
@@ -148,7 +148,7 @@ namespace twitterAPforSV
 
             public string ToView(SettingInfo.GenreType value)
             {
-                return value.ToStringExt();
+                return SettingInfo.ToStringExt(value);
             }
 
             public SettingInfo.GenreType ToValue(string view, List<GenreInfo> list)

@@ -180,7 +180,7 @@ namespace twitterAPforSV
             AccountRegistWindow dialog1 = new AccountRegistWindow();
             AccountDetailSettingWindow dialog2 = new AccountDetailSettingWindow("スクリーン名0", "password");
             TweetPostWindow dialog3 = new TweetPostWindow(this);
-            TweetDispWindow dialog4 = new TweetDispWindow(this);
+            TweetDispWindow dialog4 = new TweetDispWindow(this.mMainWnd);
             SettingWindow dialog5 = new SettingWindow(this);
             // Every dialog is created before any is shown, so all constructors run up front. Each
             // ShowDialog then blocks until that dialog closes, while the two Show calls return at
