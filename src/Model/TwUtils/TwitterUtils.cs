@@ -926,9 +926,14 @@ namespace twitterAPforSV.Model.TwUtils
         /* Twitter API static constants */
 
         /// <summary>
+        /// The app setting "TwitterApiBase" (e.g. http://127.0.0.1:8080) points every address of
+        /// this class and of OAuthTwitter at that server; when it is absent the hosts below are used.
+        /// </summary>
+        private static readonly string API_BASE_SETTING = System.Configuration.ConfigurationManager.AppSettings["TwitterApiBase"];
+        /// <summary>
         /// OAuthTwitter also builds the oauth/* addresses from this base.
         /// </summary>
-        internal const string TWITTER_API_BASE = "https://api.twitter.com";
+        internal static readonly string TWITTER_API_BASE = API_BASE_SETTING ?? "https://api.twitter.com";
         /// <summary>
         /// Every endpoint built by CreateEndPointURL embeds this version string. The filter
         /// endpoint formats it in separately.
@@ -954,9 +959,9 @@ namespace twitterAPforSV.Model.TwUtils
         /// The stream endpoint sits on a different host from TWITTER_API_BASE, so it is built by
         /// hand and does not go through CreateEndPointURL.
         /// </summary>
-        private readonly string STATUSES_FILTER = string.Format("https://stream.twitter.com/{0}/statuses/filter", TWITTER_API_VERSION);
+        private readonly string STATUSES_FILTER = string.Format("{0}/{1}/statuses/filter", API_BASE_SETTING ?? "https://stream.twitter.com", TWITTER_API_VERSION);
 
-        private const string SEARCH = "https://search.twitter.com/search";
+        private static readonly string SEARCH = (API_BASE_SETTING ?? "https://search.twitter.com") + "/search";
         private readonly string SEARCH_TWEETS = CreateEndPointURL("search/tweets");
 
         ////////////////////////////////////////////////////////////////////
