@@ -689,7 +689,7 @@ namespace twitterAPforSV.Model.TwUtils
 
             // The body is sent as JSON. Only user_id is used as the recipient; screen_name does
             // not appear in the request.
-            string parameter = "{\"event\": {\"type\": \"message_create\", \"message_create\": {\"target\": {\"recipient_id\": \"" + user_id + "\"}, \"message_data\": {\"text\": \"" + text + "\"}}}}";
+            string parameter = "{\"event\": {\"type\": \"message_create\", \"message_create\": {\"target\": {\"recipient_id\": \"" + user_id + "\"}, \"message_data\": {\"text\": \"" + HttpUtility.JavaScriptStringEncode(text) + "\"}}}}";
             
             object objDecData;
             // This call always passes true for useAuthorizationHeader and true for isJSONPost,
