@@ -507,13 +507,14 @@ namespace twitterAPforSV
                 {
                     // 投稿メッセージ
                     string message = string.Format(TWEET_AUTO_DM_FORMAT, mAutoDMMsg, DateTime.Now);
-                    // The message is sent to the logged-in account's own screen name.
+                    // The message is sent to the logged-in account itself, addressed by its user
+                    // id: the API takes only the recipient's id.
                     string sScreenName = GetLoginScreenName();
 
                     Exception pException;
                     TwitterUtils util = new TwitterUtils();
                     TwitterDirectMessage pResult = null;
-                    ErrCode sResult = util.DirectMessageNew(null, sScreenName, message,
+                    ErrCode sResult = util.DirectMessageNew(mAccountData.twitterID.ToString(), sScreenName, message,
                                                    ConsumerKey, ConsumerSecret, AccessToken, AccessTokenSecret,
                                                    false, out pResult, out pException);
 
