@@ -2056,6 +2056,12 @@ namespace twitterAPforSV
             // The main window is only an owner and a message receiver. It is hidden after loading
             // whether or not setup succeeded.
             Hide();
+
+            //開発者用テストハーネス(起動引数 /test)はメインウィンドウと共に表示する
+            if (Array.IndexOf(Environment.GetCommandLineArgs(), "/test") > 0)
+            {
+                new TwitterTest(this).Show();
+            }
         }
 
         /// <summary>

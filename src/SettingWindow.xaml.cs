@@ -1255,6 +1255,22 @@ namespace twitterAPforSV {
     }
     #endregion
     
+    #region アカウント設定ダイアログを開く
+    /// <summary>
+    /// アカウント設定ダイアログを開く
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    private void btnAccountSetting_Click(object sender, RoutedEventArgs e)
+    {
+      AccountSettingWindow accountSetting = new AccountSettingWindow();
+      accountSetting.Owner = this;
+      // Modal. The post window's account combo is refreshed after the accounts may have changed.
+      accountSetting.ShowDialog();
+      mMainWnd.UpdateOtherAccountCombo(MainWindow.WindowKind.TweetDisp);
+    }
+    #endregion
+
     #region [015]ハッシュタグ2編集ダイアログを開く
     /// <summary>
     /// ハッシュタグ2編集ダイアログを開く

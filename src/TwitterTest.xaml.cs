@@ -179,9 +179,9 @@ namespace twitterAPforSV
             AccountSettingWindow dialog = new AccountSettingWindow();
             AccountRegistWindow dialog1 = new AccountRegistWindow();
             AccountDetailSettingWindow dialog2 = new AccountDetailSettingWindow("スクリーン名0", "password");
-            TweetPostWindow dialog3 = new TweetPostWindow(this);
+            TweetPostWindow dialog3 = new TweetPostWindow(this.mMainWnd);
             TweetDispWindow dialog4 = new TweetDispWindow(this.mMainWnd);
-            SettingWindow dialog5 = new SettingWindow(this);
+            SettingWindow dialog5 = new SettingWindow(this.mMainWnd);
             // Every dialog is created before any is shown, so all constructors run up front. Each
             // ShowDialog then blocks until that dialog closes, while the two Show calls return at
             // once and leave those windows open.
@@ -203,7 +203,7 @@ namespace twitterAPforSV
         /// </summary>
         private void button9_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            SettingWindow dialog = new SettingWindow(this);
+            SettingWindow dialog = new SettingWindow(this.mMainWnd);
             dialog.ShowDialog();
         }
 
