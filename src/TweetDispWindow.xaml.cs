@@ -18,7 +18,6 @@ using System.Windows.Controls;
 using twitterAPforSV.UIControl;
 using System.Windows.Interop;
 using System.Windows.Forms;
-using static twitterAPforSV.UIControl.DispSearchTag;
 using System.Data;
 using System.Linq;
 using Microsoft.VisualBasic;
