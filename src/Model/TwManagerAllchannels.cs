@@ -771,7 +771,7 @@ namespace twitterAPforSV.Model
 
         /// <summary>
         /// Returns true when a post must be ignored. Any exception while reading it, such as a
-        /// missing user or lang field, also means skip.
+        /// missing user, also means skip.
         /// </summary>
         private bool SkipCheck(TweetUserTimeLine decRes, bool chkJpn = false)
         {
@@ -781,9 +781,9 @@ namespace twitterAPforSV.Model
                 // 不要なツイートの除外処理(日本語以外は除外)
                 string text = decRes.retweeted_status == null ? decRes.text : decRes.retweeted_status.text;
                 string lang = decRes.retweeted_status == null ? decRes.user.lang : decRes.retweeted_status.user.lang;
-                // Non-Japanese posts are dropped only when the config asks for Japanese only and
-                // the caller passed chkJpn.
-                if (!lang.Equals("ja"))
+                // Non-Japanese posts, and posts without a language, are dropped only when the
+                // config asks for Japanese only and the caller passed chkJpn.
+                if (!"ja".Equals(lang))
                 {
                     bool japanOnly = hashTagCheckUtil.isJapanOnly();
                     if (japanOnly == true)

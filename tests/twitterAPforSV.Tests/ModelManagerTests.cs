@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using twitterAPforSV.Common;
+using twitterAPforSV.Control;
+using twitterAPforSV.Model;
+using Xunit;
+
+namespace twitterAPforSV.Tests
+{
+    /// <summary>
+    /// The model managers' jobs, driven through TwManagerRoot as TwitterAPControl drives them,
+    /// against the API stand-in.
+    /// </summary>
+    [Collection("api")]
+    public class ModelManagerTests
+    {
+        private readonly ApiStandIn mApi;
+        private readonly TwManagerRoot mRoot;
+        private readonly SettingInfo.AccountData mViewer;
+        private readonly List<TwNotifyParam> mChanges = new List<TwNotifyParam>();
+        private readonly List<TwNotifyParam> mEnds = new List<TwNotifyParam>();
+
+        public ModelManagerTests(ApiStandIn api)
+        {
+            ShortIntervals();
+            mApi = api;
+            mViewer = api.SignIn("t5viewer");
+            mRoot = TwManagerRoot.GetInstance();
+            mRoot.RegistNotifyFunction(p => { lock (mChanges) mChanges.Add(p); }, p => { lock (mEnds) mEnds.Add(p); });
+        }
+
+        [Fact]
+        public void TimelineTaskNotifiesChannelTagAndKeywordPostsNewestFirstWithoutDuplicates()
+        {
+            Post("#t5tl one");
+            Post("#t5tl two t5kw");
+            var search = Search(AppConst.TweetShowMode.Sequential, AppConst.SearchType.Play, AppConst.SVStatus.Live, "#t5tl");
+            search.addHushTag = "t5kw";
+            int id = TwitterAPControlData.GetInstance().AddSearchTweetData(search);
+
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.StartTask(id));
+            Assert.Equal(new[] { "#t5tl two t5kw", "#t5tl one" }, WaitForPosts(id, 0, 2));
+
+            Post("#t5tl three");
+            Post("t5kx four");
+            search.addHushTag = "t5kw t5kx";
+            mRoot.UpdateTask(id, TwManagerBase.UpdateType.AddKeyword);
+            Assert.Equal(new[] { "t5kx four", "#t5tl three", "#t5tl two t5kw", "#t5tl one" }, WaitForPosts(id, 0, 4));
+
+            End(id);
+        }
+
+        [Fact]
+        public void AllChannelsTaskSortsPostsToTheirChannelsAndCountsThemForTheRanking()
+        {
+            Post("#t5ca a1");
+            Post("#t5cb b1");
+            Post("#t5ca a2");
+            int id = TwitterAPControlData.GetInstance().AddSearchTweetData(
+                Search(AppConst.TweetShowMode.AllChannel, AppConst.SearchType.Play, AppConst.SVStatus.Live, "#t5ca", "#t5cb"));
+
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.StartTask(id));
+            Assert.Equal(new[] { "#t5ca a2", "#t5ca a1" }, WaitForPosts(id, 0, 2));
+            var channels = TwitterAPControlData.GetInstance().GetSearchTweetData(id).channelData;
+            Assert.Equal(new[] { "#t5cb b1" }, channels[1].tweetData.Select(t => t.text));
+            Assert.Equal(new uint[] { 2, 1 }, channels.Select(c => c.tweetCountForClimax));
+            End(id);
+
+            var rankChannels = new List<AppData.ChannelDataForClimax>
+            {
+                new AppData.ChannelDataForClimax { channelNo = 1, hashTag = "#t5cb", hashTag2 = "" },
+                new AppData.ChannelDataForClimax { channelNo = 2, hashTag = "#t5ca", hashTag2 = "" },
+            };
+            int total = 0;
+            Assert.Equal(AppConst.ErrCode.NoError, TwManagerAllchannels.GetInstance().GetRankChannelTweet(rankChannels, ref total));
+            Assert.Equal(3, total);
+            var ranking = CommonProc.GetRankingChannelList(rankChannels, uint.MaxValue);
+            Assert.Equal(new[] { (2u, 1u, 2ul), (1u, 2u, 1ul) }, ranking.Select(r => (r.channelNo, r.ranking, r.tweetCnt)));
+        }
+
+        [Fact]
+        public void RecommendTaskHandsTheProgrammesRecommendedByDirectMessageToTheWindow()
+        {
+            var friend = mApi.SignIn("t5friend");
+            Send(friend, mViewer, "録画「おすすめ番組」 日「12/24」 時「21:00」");
+            Send(friend, mViewer, "t5 ただの挨拶");
+            Send(mViewer, friend, "録画「t5自分の予約」");
+            var search = Search(AppConst.TweetShowMode.Recommend, AppConst.SearchType.Play, AppConst.SVStatus.Live, "#t5rc");
+            search.screenName = mViewer.screenName;
+            int id = TwitterAPControlData.GetInstance().AddSearchTweetData(search);
+
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.StartTask(id));
+            WaitForPosts(id, 0, 1);
+            var recommended = TwitterAPControlData.GetInstance().GetSearchTweetData(id).channelData[0].tweetData.Single().rsvMsgData;
+            Assert.Equal((AppConst.ReserveType.Select, friend.twitterID.ToString(), mViewer.screenName, "おすすめ番組", "0000/12/24", "21:00"),
+                         (recommended.type, recommended.userID, recommended.screenName, recommended.titleName, recommended.sourceDate, recommended.sourceStart));
+            End(id);
+        }
+
+        [Fact]
+        public void RemoteReservationHandsAWellFormedOwnMessageParsedToTheRecorderAndLeavesOthers()
+        {
+            var owner = mApi.SignIn("t5owner");
+            Send(owner, owner, "録画「遠隔番組」 日「12/25」 時「20:00」 「BS 101」");
+            Send(owner, owner, "t5 録画予約をお願い");
+            var reserved = new List<AppData.ReserveMessageParseData>();
+            int rounds = 0;
+            mRoot.RemoteReserveRegistNotifyFunction((start, userSetTime) => { if (!start) Interlocked.Increment(ref rounds); },
+                                                    data => { lock (reserved) reserved.Add(data); });
+
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.RemoteReserveStart());
+            WaitFor(() => rounds > 0);
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.RemoteReserveStop());
+            WaitFor(() => { lock (mEnds) return mEnds.Any(p => p.AppSrchDataId == 0); });
+
+            var parsed = reserved.Where(d => d.screenName == owner.screenName).Single();
+            Assert.Equal((AppConst.ReserveType.Remote, owner.twitterID.ToString(), "遠隔番組", "0000/12/25", "20:00", "BS", "101"),
+                         (parsed.type, parsed.userID, parsed.titleName, parsed.sourceDate, parsed.sourceStart, parsed.sourceName, parsed.channelNo));
+            // The handled message is deleted; the other one stays, and the program sends no reply for it.
+            Assert.Equal(new[] { "t5 録画予約をお願い" }, DirectMessages(owner));
+        }
+
+        #region helpers
+        /// <summary>
+        /// The manager timers and intervals, set as the setting window sets them (SettingInfo
+        /// config) and read by TwCommon.ReloadConfig, before the managers are first made.
+        /// </summary>
+        private static void ShortIntervals()
+        {
+            var conf = new SettingInfo.ConfigData();
+            SettingInfo.GetInstance().GetConfigData(ref conf);
+            conf.timeLineTimerInterval = "00:00:01";
+            conf.timeLineCheckIntervalFore = "00:00:01";
+            conf.timeLineCheckIntervalBack = "00:00:01";
+            conf.allChannelCheckInterval = "00:00:01";
+            conf.reserveTimerInterval = "00:00:01";
+            SettingInfo.GetInstance().SetConfigData(ref conf);
+            TwCommon.ReloadConfig();
+        }
+
+        private void Post(string text, string screenName = "t5viewer")
+        {
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.SendTweet(text, screenName, null, null));
+        }
+
+        private void Send(SettingInfo.AccountData from, SettingInfo.AccountData to, string text)
+        {
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.SendDirectMessage(to.twitterID.ToString(), to.screenName, text, from.screenName));
+        }
+
+        private static string[] DirectMessages(SettingInfo.AccountData account)
+        {
+            var ntf = new TwNotifyParam();
+            Assert.Equal(AppConst.ErrCode.NoError, new TwApiWrapper().TwApiMultiPage(TwApiWrapper.API_MODE.DM, account.screenName, null, null, null,
+                                                                                   out ulong? idMax, out var messages, ref ntf));
+            return messages.Cast<Model.json.DirectMessageEvents>().Select(m => m.message_create.message_data.text).ToArray();
+        }
+
+        private static AppData.SearchTweetData Search(AppConst.TweetShowMode showMode, AppConst.SearchType type, AppConst.SVStatus status, params string[] tags)
+        {
+            var search = new AppData.SearchTweetData { showMode = showMode, type = type, status = status, startTime = DateTime.Now, addHushTag = "" };
+            foreach (string tag in tags)
+            {
+                search.channelData.Add(new AppData.ChannelData { broadcastingStation = tag, defaultHashTag = tag, hashTag2 = new SettingInfo.HashTag2 { presentTag = "" } });
+            }
+            return search;
+        }
+
+        /// <summary>Waits for a change notification after which the channel holds count posts, and returns their texts.</summary>
+        private string[] WaitForPosts(int id, int channel, int count)
+        {
+            string[] texts = null;
+            WaitFor(() =>
+            {
+                lock (mChanges)
+                {
+                    if (!mChanges.Any(p => p.AppSrchDataId == id))
+                    {
+                        return false;
+                    }
+                    mChanges.Clear();
+                }
+                texts = TwitterAPControlData.GetInstance().GetSearchTweetData(id).channelData[channel].tweetData.Select(t => t.text).ToArray();
+                return texts.Length >= count;
+            });
+            return texts;
+        }
+
+        private void End(int id)
+        {
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.EndTask(id));
+            WaitFor(() => { lock (mEnds) return mEnds.Any(p => p.AppSrchDataId == id); });
+        }
+
+        private static void WaitFor(Func<bool> done, int timeoutMs = 15000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+        #endregion
+    }
+}
