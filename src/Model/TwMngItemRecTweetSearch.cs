@@ -149,7 +149,7 @@ namespace twitterAPforSV.Model
                 // 保存場所の設定
                 String strAppdataPath = CommonProc.CmnAppData();
                 String configPath = strAppdataPath + "\\" + "CALTETIX\\TwitterAPforSV";
-                String recordtDirPath = System.IO.Path.Combine(configPath, "RecTweetSearchResult");
+                String recordtDirPath = configPath + "\\" + "RecTweetSearchResult";
                 // Scene search always shares the fixed "one" folder. Expanding search uses a
                 // folder per recorded file name, without its extension.
                 if (!mAppSrchData.tweetExpanding)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using twitterAPforSV.Common;
@@ -123,6 +124,90 @@ namespace twitterAPforSV.Tests
             Assert.Equal(new[] { "t5 録画予約をお願い" }, DirectMessages(owner));
         }
 
+        [Fact]
+        public void ClimaxDetectionReportsTheChannelWhosePostsRiseRanksItFirstAndStopsWhenAsked()
+        {
+            var conf = new SettingInfo.ConfigData();
+            SettingInfo.GetInstance().GetConfigData(ref conf);
+            var rise = new SettingInfo.ClimaxInfo { climaxDetectPercntage = 50, climaxDetectCount = 2 };
+            conf.climaxInfoList = new List<SettingInfo.ClimaxInfo> { rise, rise, rise };
+            SettingInfo.GetInstance().SetConfigData(ref conf);
+            Post("#t5calm c1");
+            var hot = new AppData.ChannelDataForClimax { channelNo = 1, broadcastingStation = "hot", hashTag = "#t5hot", hashTag2 = "" };
+            var calm = new AppData.ChannelDataForClimax { channelNo = 2, broadcastingStation = "calm", hashTag = "#t5calm", hashTag2 = "" };
+            var climaxes = new List<List<AppData.ChannelDataForClimax>>();
+            int ranks = 0;
+            TwManagerClimax climax = TwManagerClimax.GetInstance();
+
+            climax.StartRankChList(new List<AppData.ChannelDataForClimax> { calm, hot }, true, list => { lock (climaxes) climaxes.Add(list); },
+                                   true, (err, total, list) => Interlocked.Increment(ref ranks));
+            WaitFor(() => ranks > 0);
+            Post("#t5hot h1");
+            Post("#t5hot h2");
+            Post("#t5hot h3");
+            WaitFor(() => { lock (climaxes) return climaxes.Count > 0; });
+            climax.StopClimaxDetect();
+
+            Assert.Equal(new[] { "hot" }, climaxes[0].Select(c => c.broadcastingStation));
+            Assert.Equal(new[] { (1u, 1u, 3ul), (2u, 2u, 1ul) },
+                         CommonProc.GetRankingChannelList(new List<AppData.ChannelDataForClimax> { calm, hot }, uint.MaxValue).Select(r => (r.channelNo, r.ranking, r.tweetCnt)));
+            int ranksAtStop = ranks;
+            Post("#t5hot h4");
+            Thread.Sleep(2500);
+            Assert.Equal(ranksAtStop, ranks);
+            Assert.Single(climaxes);
+        }
+
+        [Fact]
+        public void RecordedPostsAreFiledWithTheirIndexAndFoundAgainByKeywordInBothDirections()
+        {
+            string rec = Path.Combine(TempFolder(), "rec1");
+            var counts = new List<(string, uint)>();
+            mRoot.RegistNotifySetTweetCnt((svd, count) => { lock (counts) counts.Add((svd, count)); });
+            var search = Search(AppConst.TweetShowMode.Sequential, AppConst.SearchType.Save, AppConst.SVStatus.Recoding, "#t5rec");
+            search.recodingFilePath = rec;
+            search.startTime = DateTime.Now.AddMinutes(-1);
+            foreach (string text in new[] { "#t5rec 野球 一", "#t5rec 天気 二", "#t5rec 野球 三", "#t5rec 野球 四" })
+            {
+                Post(text);
+            }
+            int id = TwitterAPControlData.GetInstance().AddSearchTweetData(search);
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.StartTask(id));
+            WaitFor(() => Directory.GetFiles(Path.Combine(rec, "twAPData"), "TWR*.xml").Length > 0);
+            End(id);
+
+            Assert.Equal(new[] { (rec + ".svd", 4u) }, counts);
+            var index = new TweetFileInfoList(Path.Combine(rec, "twAPData"));
+            Assert.True(index.ReLoadFileList());
+            TweetFileInfo file = index.GetFutureFiles(0).Single();
+            Model.TweetList.TweetDataEx.ReadFile(Path.Combine(rec, "twAPData", file.FileName), out var filed);
+            Assert.Equal((filed.First().Key, filed.Last().Key, 4), (file.FromId, file.ToId, filed.Count));
+
+            ulong hits = 0, programmes = 0;
+            bool searched = false;
+            mRoot.SearchKeywordFromRecTweet(new List<string> { "野球" }, new List<string>(), 4,
+                (conf, total, hitTweets, hitEvents, end) => { hits = hitTweets; programmes = hitEvents; searched = end; },
+                new List<TwManagerRecTweetSearch.TargetInfo> { new TwManagerRecTweetSearch.TargetInfo { mSvdPath = rec + ".svd", mProgramName = "番組", mServiceName = "局", mStartTime = search.startTime } });
+            WaitFor(() => searched);
+            Assert.Equal((3ul, 1ul), (hits, programmes));
+
+            var scene = Search(AppConst.TweetShowMode.SceneSearch, AppConst.SearchType.Play, AppConst.SVStatus.Playing, "");
+            scene.tweetExpanding = true;
+            scene.svdFilePath = rec + ".svd";
+            scene.readTweetCnt = 10;
+            scene.searchId = 1;
+            scene.playingSearchMode = (AppConst.PLAY_TWEET_SEARCH_MODE_TWEETID << 16) | AppConst.PLAY_TWEET_SEARCH_VECTOR_FUTURE;
+            id = TwitterAPControlData.GetInstance().AddSearchTweetData(scene);
+            Assert.Equal(AppConst.ErrCode.NoError, mRoot.StartTask(id));
+            Assert.Equal(new[] { "#t5rec 野球 四", "#t5rec 野球 三" }, WaitForPosts(id, 0, 2));
+            scene.searchId = 3;
+            scene.playingSearchMode = (AppConst.PLAY_TWEET_SEARCH_MODE_TWEETID << 16) | AppConst.PLAY_TWEET_SEARCH_VECTOR_PAST;
+            mRoot.UpdateTask(id, TwManagerBase.UpdateType.SearchRequest);
+            Assert.Equal(new[] { "#t5rec 野球 三", "#t5rec 野球 一" }, WaitForPosts(id, 0, 2));
+            End(id);
+            Directory.Delete(Path.GetDirectoryName(rec), true);
+        }
+
         #region helpers
         /// <summary>
         /// The manager timers and intervals, set as the setting window sets them (SettingInfo
@@ -139,6 +224,14 @@ namespace twitterAPforSV.Tests
             conf.reserveTimerInterval = "00:00:01";
             SettingInfo.GetInstance().SetConfigData(ref conf);
             TwCommon.ReloadConfig();
+        }
+
+        /// <summary>A new empty folder under the temp folder.</summary>
+        private static string TempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "t5-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
         }
 
         private void Post(string text, string screenName = "t5viewer")
