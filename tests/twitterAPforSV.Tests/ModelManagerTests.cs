@@ -70,13 +70,16 @@ namespace twitterAPforSV.Tests
             Assert.Equal(new uint[] { 2, 1 }, channels.Select(c => c.tweetCountForClimax));
             End(id);
 
+            // The ranking, as TwitterAPControl runs it with climax detection off.
             var rankChannels = new List<AppData.ChannelDataForClimax>
             {
                 new AppData.ChannelDataForClimax { channelNo = 1, hashTag = "#t5cb", hashTag2 = "" },
                 new AppData.ChannelDataForClimax { channelNo = 2, hashTag = "#t5ca", hashTag2 = "" },
             };
-            int total = 0;
-            Assert.Equal(AppConst.ErrCode.NoError, TwManagerAllchannels.GetInstance().GetRankChannelTweet(rankChannels, ref total));
+            int total = -1;
+            TwManagerClimax.GetInstance().StartRankChList(rankChannels, false, null, true, (err, count, list) => total = count);
+            WaitFor(() => total >= 0);
+            TwManagerClimax.GetInstance().StopClimaxDetect();
             Assert.Equal(3, total);
             var ranking = CommonProc.GetRankingChannelList(rankChannels, uint.MaxValue);
             Assert.Equal(new[] { (2u, 1u, 2ul), (1u, 2u, 1ul) }, ranking.Select(r => (r.channelNo, r.ranking, r.tweetCnt)));
@@ -125,7 +128,7 @@ namespace twitterAPforSV.Tests
         }
 
         [Fact]
-        public void ClimaxDetectionReportsTheChannelWhosePostsRiseRanksItFirstAndStopsWhenAsked()
+        public void ClimaxDetectionReportsTheChannelWhosePostsRiseAndStopsWhenAsked()
         {
             var conf = new SettingInfo.ConfigData();
             SettingInfo.GetInstance().GetConfigData(ref conf);
@@ -149,8 +152,7 @@ namespace twitterAPforSV.Tests
             climax.StopClimaxDetect();
 
             Assert.Equal(new[] { "hot" }, climaxes[0].Select(c => c.broadcastingStation));
-            Assert.Equal(new[] { (1u, 1u, 3ul), (2u, 2u, 1ul) },
-                         CommonProc.GetRankingChannelList(new List<AppData.ChannelDataForClimax> { calm, hot }, uint.MaxValue).Select(r => (r.channelNo, r.ranking, r.tweetCnt)));
+            Assert.Equal((3u, 1u), (hot.tweetCount, calm.tweetCount));
             int ranksAtStop = ranks;
             Post("#t5hot h4");
             Thread.Sleep(2500);
@@ -207,6 +209,140 @@ namespace twitterAPforSV.Tests
             End(id);
             Directory.Delete(Path.GetDirectoryName(rec), true);
         }
+
+        #region rules the jobs rest on
+        [Theory]
+        [InlineData(false, true, 60, false)]
+        [InlineData(true, true, 0, true)]
+        [InlineData(true, false, 30, true)]
+        [InlineData(true, false, 29, false)]
+        public void TimelineTaskIsDueOnRequestOrOnceItsIntervalHasPassed(bool intervalOn, bool execNow, int elapsedSeconds, bool due)
+        {
+            var item = new TwMngItemTimeLine(1, Search(AppConst.TweetShowMode.Sequential, AppConst.SearchType.Play, AppConst.SVStatus.Live, "#t5iv"));
+            DateTime last = DateTime.Now;
+            item.LastExecDt = last;
+            item.mInterval = TimeSpan.FromSeconds(30);
+            item.mIntervalExecFlag = intervalOn;
+            item.mExecNow = execNow;
+
+            Assert.Equal(due, item.CheckInterval(last.AddSeconds(elapsedSeconds)));
+        }
+
+        [Fact]
+        public void RecordingStartsANewFileEachTimeTheSaveCountIsReachedAndIndexesEveryFile()
+        {
+            var conf = new SettingInfo.ConfigData();
+            SettingInfo.GetInstance().GetConfigData(ref conf);
+            int saveCount = conf.timeLineSaveCount;
+            conf.timeLineSaveCount = 2;
+            SettingInfo.GetInstance().SetConfigData(ref conf);
+            string rec = Path.Combine(TempFolder(), "rec2");
+            var search = Search(AppConst.TweetShowMode.Sequential, AppConst.SearchType.Save, AppConst.SVStatus.Recoding, "#t5roll");
+            search.recodingFilePath = rec;
+            search.startTime = DateTime.Now.AddMinutes(-1);
+            var posted = Enumerable.Range(1, 5).Select(n => "#t5roll " + n).ToList();
+            posted.ForEach(text => Post(text));
+            int id = TwitterAPControlData.GetInstance().AddSearchTweetData(search);
+            try
+            {
+                mRoot.StartTask(id);
+                WaitFor(() => Directory.GetFiles(Path.Combine(rec, "twAPData"), "TWR*.xml").Length >= 3);
+                End(id);
+            }
+            finally
+            {
+                conf.timeLineSaveCount = saveCount;
+                SettingInfo.GetInstance().SetConfigData(ref conf);
+            }
+
+            string folder = Path.Combine(rec, "twAPData");
+            var index = new TweetFileInfoList(folder);
+            index.ReLoadFileList();
+            var files = index.GetFutureFiles(0);
+            Assert.Equal(Directory.GetFiles(folder, "TWR*.xml").Select(Path.GetFileName).OrderBy(n => n), files.Select(f => f.FileName).OrderBy(n => n));
+            var texts = new List<string>();
+            foreach (TweetFileInfo file in files)
+            {
+                Model.TweetList.TweetDataEx.ReadFile(Path.Combine(folder, file.FileName), out var filed);
+                Assert.InRange(filed.Count, 1, 2);
+                Assert.Equal((filed.First().Key, filed.Last().Key), (file.FromId, file.ToId));
+                texts.AddRange(filed.Values.Select(t => t.text));
+            }
+            Assert.Equal(posted, texts.OrderBy(t => t));
+            Directory.Delete(Path.GetDirectoryName(rec), true);
+        }
+
+        [Fact]
+        public void APostFetchedAgainByALaterPollOrByBothChannelTagAndKeywordIsShownOnce()
+        {
+            var search = Search(AppConst.TweetShowMode.Sequential, AppConst.SearchType.Play, AppConst.SVStatus.Live, "#t5dup");
+            search.addHushTag = "t5dupkw";
+            int id = TwitterAPControlData.GetInstance().AddSearchTweetData(search);
+            var item = new TwMngItemTimeLine(id, search);
+            var post = new Model.json.ResultItem
+            {
+                id = 77, created_at = DateTime.UtcNow.ToString("ddd MMM dd HH:mm:ss '+0000' yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                text = "#t5dup t5dupkw", user = new Model.json.TweetUser { screen_name = "t5someone" },
+                entities = new Model.json.TweetEntities { hashtags = new List<Model.json.hashtagsEntityItem> { new Model.json.hashtagsEntityItem { text = "t5dup" } } },
+            };
+
+            for (int poll = 0; poll < 2; poll++)
+            {
+                item.ClearTweetInnerList(true, false, true, true);
+                item.AddTweetInnerList(post);
+                item.AddTweetInnerList(post);
+                item.AddTweetInnerListAddKey(post);
+                item.MergeTweetToAppList(TwMngItemBase.SearchKeyworkMode.Interval);
+            }
+
+            Assert.Equal(new ulong[] { 77 }, TwitterAPControlData.GetInstance().GetSearchTweetData(id).channelData[0].tweetData.Select(t => t.id));
+        }
+
+        [Theory]
+        [InlineData("t5kw", "今日はＴ５ＫＷです", true)]
+        [InlineData("foo bar", "only bar here", true)]
+        [InlineData("foo　bar", "only bar here", true)]
+        [InlineData("\"foo bar\"", "foo and bar", false)]
+        [InlineData("\"foo bar\"", "so foo bar", true)]
+        [InlineData("", "anything", false)]
+        public void AddedKeywordsMatchAnyWordIgnoringCaseAndWidth(string addKeywords, string text, bool match)
+        {
+            Assert.Equal(match, new TwCommon.HashTagCheckUtil().IsInAddKey(addKeywords, text));
+        }
+
+        [Fact]
+        public void FilterSettingsHideUsersByNameAndPostsByWordIgnoringCase()
+        {
+            var filter = new SettingInfo.FilterData();
+            SettingInfo.GetInstance().GetFilterData(ref filter);
+            var saved = filter;
+            filter.account = new List<string> { "T5Spammer" };
+            filter.keyword = new List<string> { "ネタバレ", "Spoiler" };
+            SettingInfo.GetInstance().SetFilterData(ref filter);
+            var check = new TwCommon.HashTagCheckUtil();
+            check.Refresh();
+            SettingInfo.GetInstance().SetFilterData(ref saved);
+
+            Assert.Equal(new[] { true, false }, new[] { check.isNGUser("t5spammer"), check.isNGUser("t5spammer2") });
+            Assert.Equal(new[] { true, true, false }, new[] { check.isNGWord("これはネタバレ注意"), check.isNGWord("a SPOILER!"), check.isNGWord("平和な投稿") });
+        }
+
+        [Theory]
+        [InlineData("abc", "#ABC", true)]
+        [InlineData("abc", "#ab", false)]
+        [InlineData("ａｂｃ", "#abc", true)]
+        [InlineData("xyz", "#ab #xyz", true)]
+        public void APostBelongsToAChannelWhenOneOfItsHashtagsIsAChannelTag(string postTag, string channelTags, bool belongs)
+        {
+            TwManagerBase manager = TwManagerAllchannels.GetInstance();
+            var post = new Model.json.ResultItem
+            {
+                entities = new Model.json.TweetEntities { hashtags = new List<Model.json.hashtagsEntityItem> { new Model.json.hashtagsEntityItem { text = postTag } } },
+            };
+
+            Assert.Equal(belongs, manager.CheckChannnelTag(manager.CreateChannelTagChecker(post), manager.FormatChannelTagString(channelTags)));
+        }
+        #endregion
 
         #region helpers
         /// <summary>
