@@ -132,6 +132,7 @@ namespace twitterAPforSV.Tests
         {
             var conf = new SettingInfo.ConfigData();
             SettingInfo.GetInstance().GetConfigData(ref conf);
+            var levels = conf.climaxInfoList;
             var rise = new SettingInfo.ClimaxInfo { climaxDetectPercntage = 50, climaxDetectCount = 2 };
             conf.climaxInfoList = new List<SettingInfo.ClimaxInfo> { rise, rise, rise };
             SettingInfo.GetInstance().SetConfigData(ref conf);
@@ -141,15 +142,22 @@ namespace twitterAPforSV.Tests
             var climaxes = new List<List<AppData.ChannelDataForClimax>>();
             int ranks = 0;
             TwManagerClimax climax = TwManagerClimax.GetInstance();
-
-            climax.StartRankChList(new List<AppData.ChannelDataForClimax> { calm, hot }, true, list => { lock (climaxes) climaxes.Add(list); },
-                                   true, (err, total, list) => Interlocked.Increment(ref ranks));
-            WaitFor(() => ranks > 0);
-            Post("#t5hot h1");
-            Post("#t5hot h2");
-            Post("#t5hot h3");
-            WaitFor(() => { lock (climaxes) return climaxes.Count > 0; });
-            climax.StopClimaxDetect();
+            try
+            {
+                climax.StartRankChList(new List<AppData.ChannelDataForClimax> { calm, hot }, true, list => { lock (climaxes) climaxes.Add(list); },
+                                       true, (err, total, list) => Interlocked.Increment(ref ranks));
+                WaitFor(() => ranks > 0);
+                Post("#t5hot h1");
+                Post("#t5hot h2");
+                Post("#t5hot h3");
+                WaitFor(() => { lock (climaxes) return climaxes.Count > 0; });
+                climax.StopClimaxDetect();
+            }
+            finally
+            {
+                conf.climaxInfoList = levels;
+                SettingInfo.GetInstance().SetConfigData(ref conf);
+            }
 
             Assert.Equal(new[] { "hot" }, climaxes[0].Select(c => c.broadcastingStation));
             Assert.Equal((3u, 1u), (hot.tweetCount, calm.tweetCount));
