@@ -50,7 +50,7 @@ namespace twitterAPforSV.Control
                         case StopSearchType.StartPlay: //再生開始用
                             //停止含めて、再生のスレッドを起動する(ロックオブジェクトで制御）
                             SVStatusInfomation startInfo = (SVStatusInfomation)strt.obj;
-                            StartSearchForPlaying(startInfo);
+                            StartSearchForPlaying(startInfo, false);
                             // The program-info timer runs only in AllChannel mode. It is stopped
                             // and started again so that the interval starts over.
                             if (startInfo.showMode == AppConst.TweetShowMode.AllChannel)
@@ -80,7 +80,7 @@ namespace twitterAPforSV.Control
                                 // シーン検索の場合、起動しない
                                 if (!mTweetShowMode.Equals(AppConst.TweetShowMode.SceneSearch))
                                 {
-                                    StartSearchForPlaying(chgInfo, scrName);
+                                    StartSearchForPlaying(chgInfo, scrName, false);
                                 }
                             }
                             catch
