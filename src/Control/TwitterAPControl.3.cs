@@ -443,9 +443,9 @@ namespace twitterAPforSV.Control
                                     mNotifyCandidateProgram(programList); //番組一覧表示ダイヤログをUI更新する。
                                 }));
                         }
-                        else if (data.procType == ReserveProcType.SearchAndReserve)
+                        else if (data.procType == ReserveProcType.Reserve)
                         {
-                            //検索・予約の場合
+                            //予約の場合
                             //予約ボタン押下による一件予約の場合は、リモート予約でリコメンド経由の予約済み番組が一つでもあると全件予約不可となってしまうため
                             //一回予約で代用する。
                             //※リモート予約者が本来設定したいタグは引数params1へ代入する。
