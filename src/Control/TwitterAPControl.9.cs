@@ -564,8 +564,6 @@ namespace twitterAPforSV.Control
 						message = (message + "、他" + other.ToString() + "件。");
 					}
 
-					// Only this entry gets userID; the deletion and failure entries carry just
-					// screenName.
 					RemoteResultMessageData item = new RemoteResultMessageData();
 					item.message = message;
 					item.userID = userID;
@@ -597,6 +595,7 @@ namespace twitterAPforSV.Control
 
 					RemoteResultMessageData item = new RemoteResultMessageData();
 					item.message = message;
+					item.userID = userID;
 					item.screenName = screenName;
 					resultMessageList.Add(item);
 				}
@@ -651,6 +650,7 @@ namespace twitterAPforSV.Control
 
 					RemoteResultMessageData item = new RemoteResultMessageData();
 					item.message = message;
+					item.userID = userID;
 					item.screenName = screenName;
 					resultMessageList.Add(item);
 				}
