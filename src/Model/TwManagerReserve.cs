@@ -108,6 +108,13 @@ namespace twitterAPforSV.Model
                 {
                     this.mTwAccountMan = TwAccountManager.GetInstance();
                 }
+                // EndWait closes the token mutex; it is opened again here, not yet owned, as the
+                // constructor opens it.
+                if (this.mMutexReserveToken == null)
+                {
+                    this.mMutexReserveToken = TwCommon.GetGlobalMutex("TwitterAP_Reservation_Token", false);
+                    this.mGetReserveToken = false;
+                }
                 this.mLastNtfParam = new TwNotifyParam((int?)(this.mAppSrchDataId));
                 if (this.mTimer != null)
                 {
@@ -223,8 +230,8 @@ namespace twitterAPforSV.Model
             {
                 CheckToken();
                 // Every tick returns here without doing any work until this instance owns the
-                // token. A null token mutex means creation failed in the constructor, and this
-                // instance then never fetches.
+                // token. A null token mutex means opening it failed, and this instance then does
+                // not fetch.
                 if (this.mMutexReserveToken == null || !this.mGetReserveToken)
                 {
                     // 予約取得権を取れなかった
