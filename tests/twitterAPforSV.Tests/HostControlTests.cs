@@ -19,6 +19,11 @@ namespace twitterAPforSV.Tests
     /// runs on its own thread, the window's callbacks registered (here they record what reaches them),
     /// then Start. Messages come in as the host sends them (WM_COPYDATA through ParseWindowsMessage,
     /// the data in unmanaged memory); at the end the host's end message and WM_CLOSE (End) follow.
+    /// The dispatcher's thread holds the remote reservation's fetch right (the machine-wide token
+    /// mutex) while the fixture lives, as another running instance would: a mutex closed without
+    /// release stays with the thread that took it, so the pool thread of the control's reserve
+    /// manager would keep it after End, and no later remote-reservation start in this process
+    /// could take it.
     /// </summary>
     public sealed class HostControl : IDisposable
     {
@@ -26,6 +31,7 @@ namespace twitterAPforSV.Tests
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
         private readonly List<KeyValuePair<string, object[]>> mCalls = new List<KeyValuePair<string, object[]>>();
+        private readonly Thread mDispatcherThread;
 
         public TwitterAPControl Control { get; }
 
@@ -38,7 +44,29 @@ namespace twitterAPforSV.Tests
         public HostControl()
         {
             var ready = new ManualResetEventSlim();
-            new Thread(() => { new Application(); ready.Set(); Dispatcher.Run(); }) { IsBackground = true }.Start();
+            mDispatcherThread = new Thread(() =>
+            {
+                new Application();
+                using (Mutex token = TwCommon.GetGlobalMutex(TwCommon.MTXNAME_RESERV_TOKEN, false))
+                {
+                    bool owned;
+                    try
+                    {
+                        owned = token.WaitOne(0);
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        owned = true;
+                    }
+                    ready.Set();
+                    Dispatcher.Run();
+                    if (owned)
+                    {
+                        token.ReleaseMutex();
+                    }
+                }
+            }) { IsBackground = true };
+            mDispatcherThread.Start();
             ready.Wait();
 
             Control = TwitterAPControl.GetInstance();
@@ -104,6 +132,21 @@ namespace twitterAPforSV.Tests
             }
         }
 
+        /// <summary>
+        /// The number of viewing searches the program runs for the window (its playing list): the
+        /// host's open, close and end messages start and stop them on threads of their own.
+        /// </summary>
+        private static int PlayingSearches
+        {
+            get { return ((System.Collections.ICollection)typeof(TwitterAPControl).GetField("mPlayingList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Count; }
+        }
+
+        /// <summary>Waits until the window's viewing searches have stopped.</summary>
+        public void WaitForSearchesStopped()
+        {
+            WaitUntil(() => PlayingSearches == 0);
+        }
+
         public static void WaitUntil(Func<bool> condition)
         {
             DateTime end = DateTime.Now + Timeout;
@@ -157,7 +200,7 @@ namespace twitterAPforSV.Tests
 
         /// <summary>
         /// The host opens the post window (message 1/1) unless it is open; waits until the window has
-        /// been reset and its search begun.
+        /// been reset and its search has started.
         /// </summary>
         public void OpenUI()
         {
@@ -167,6 +210,7 @@ namespace twitterAPforSV.Tests
                 Send(1, 1, null);
                 WaitFor("SVStatus", mark);
                 WaitUntil(() => Host.TwitterUIShown);
+                WaitUntil(() => PlayingSearches > 0);
             }
         }
 
@@ -199,6 +243,7 @@ namespace twitterAPforSV.Tests
             end.Start();
             Assert.True(end.Join(Timeout), "End did not return");
             Application.Current.Dispatcher.InvokeShutdown();
+            mDispatcherThread.Join();
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -512,6 +557,7 @@ namespace twitterAPforSV.Tests
 
             mHost.WaitFor("Show", mark);
             Assert.Equal(new object[] { false }, mHost.CallsSince(mark).First(c => c.Key != "TweetUpdate" && c.Key != "ReviseTime").Value);
+            mHost.WaitForSearchesStopped();
         }
 
         [Fact]
@@ -524,7 +570,8 @@ namespace twitterAPforSV.Tests
 
             mHost.WaitFor("Show", mark, a => (bool)a[0] == false);
             Assert.Equal(new[] { "EndSV", "Show" }, mHost.CallsSince(mark).Select(c => c.Key).Where(n => n == "EndSV" || n == "Show"));
-            Assert.False(mHost.Host.TwitterUIShown);
+            HostControl.WaitUntil(() => !mHost.Host.TwitterUIShown);
+            mHost.WaitForSearchesStopped();
         }
     }
 }

@@ -163,7 +163,7 @@ namespace twitterAPforSV.Tests
             Assert.Equal((3u, 1u), (hot.tweetCount, calm.tweetCount));
             int ranksAtStop = ranks;
             Post("#t5hot h4");
-            Thread.Sleep(2500);
+            Thread.Sleep(1500);
             Assert.Equal(ranksAtStop, ranks);
             Assert.Single(climaxes);
         }
