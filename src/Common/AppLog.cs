@@ -379,6 +379,7 @@ namespace twitterAPforSV.Common
             }
 
             mObj = new AppLog();
+            mObj.mLogLevel = logLevel;
             mObj.DeleteOldLogs();
         }
 
