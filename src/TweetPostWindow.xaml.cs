@@ -139,10 +139,12 @@ namespace twitterAPforSV
                 }
 
                 string screenName = CommonProc.ToScreenName(((ComboBoxItem)cbUser.SelectedItem).Content.ToString());
-                SettingInfo.AccountData? accountData = CommonProc.GetAccountDataByScreenName(screenName);
-                if (accountData.HasValue)
+                // 選択したアカウントを最終ログインにして保存する
+                using (new SettingInfoMutex())
                 {
-                    mLoginedUserData = accountData.Value;
+                    List<SettingInfo.AccountData> accounts = null;
+                    SettingInfo.GetInstance().SetUserLoginDate(screenName, ref mLoginedUserData, ref accounts);
+                    SettingInfo.GetInstance().Save();
                 }
                 mMainWnd.LoginAccount = screenName;
 

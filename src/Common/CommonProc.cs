@@ -1332,6 +1332,7 @@ namespace twitterAPforSV.Common
                             errCode = AppConst.ErrCode.ErrDelReco;
                             break;
                         case AppConst.ErrCase.UpdateTweet:
+                        case AppConst.ErrCase.SendTweet:
                             errCode = AppConst.ErrCode.ErrTwUpdate;
                             break;
                         case AppConst.ErrCase.RegistFavorites:
@@ -1352,6 +1353,7 @@ namespace twitterAPforSV.Common
                             errCode = AppConst.ErrCode.ErrDelReco2;
                             break;
                         case AppConst.ErrCase.UpdateTweet:
+                        case AppConst.ErrCase.SendTweet:
                             errCode = AppConst.ErrCode.ErrTwUpdate2;
                             break;
                         case AppConst.ErrCase.RegistFavorites:
@@ -1373,6 +1375,7 @@ namespace twitterAPforSV.Common
                             errCode = AppConst.ErrCode.ErrDelReco3;
                             break;
                         case AppConst.ErrCase.UpdateTweet:
+                        case AppConst.ErrCase.SendTweet:
                             errCode = AppConst.ErrCode.ErrTwUpdate3;
                             break;
                         case AppConst.ErrCase.RegistFavorites:

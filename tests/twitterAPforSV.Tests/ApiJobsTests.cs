@@ -90,6 +90,19 @@ namespace twitterAPforSV.Tests
         }
 
         [Fact]
+        public void RefusedPostShowsThePostingError()
+        {
+            string name = Unique("dup");
+            mApi.SignIn(name);
+            TwManagerRoot.GetInstance().SendTweet("same text", name, null, null);
+
+            ErrCode ret = TwManagerRoot.GetInstance().SendTweet("same text", name, null, null);
+
+            // As TweetPostWindow hands the result to MainWindow.DispError.
+            Assert.Equal(ErrCode.ErrTwUpdate, CommonProc.ToDisplayErrCode(ret, ErrCase.SendTweet));
+        }
+
+        [Fact]
         public void ReplyIsPostedToTheTweetItAnswers()
         {
             string alice = Unique("rpa");
