@@ -112,6 +112,8 @@ namespace twitterAPforSV {
       // 60-character limit again after a '#' may have been prepended.
       style.Setters.Add(new Setter(TextBox.MaxLengthProperty, 60));
       ((DataGridTextColumn)dgEditHashTag.Columns[2]).EditingElementStyle = style;
+      // チャンネルタグ２の選択肢(ハッシュタグ2編集後は HashTag2List.getInstance() で更新する)
+      dgColHashTag2.ItemsSource = new HashTag2List();
 
       // 選択肢(ツイート保存の有効設定)を表示する
       foreach (string s in mSaveEnableList)
@@ -1267,6 +1269,8 @@ namespace twitterAPforSV {
       accountSetting.Owner = this;
       // Modal. The post window's account combo is refreshed after the accounts may have changed.
       accountSetting.ShowDialog();
+      // アカウントの追加で変わった設定(アカウント有無など)を読み直す
+      LoadSetting();
       mMainWnd.UpdateOtherAccountCombo(MainWindow.WindowKind.TweetDisp);
     }
     #endregion
