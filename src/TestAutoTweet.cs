@@ -93,8 +93,6 @@ namespace twitterAPforSV
             ConsumerSecret = TwCommon.GetConsumerSecret();
 
             GetLoginScreenName();
-            AccessToken = mAccountData.token;
-            AccessTokenSecret = mAccountData.tokenSecret;
         }
 
         #region 自動ツイート
@@ -634,6 +632,8 @@ namespace twitterAPforSV
                     // If there is no last-login data, Value throws and is caught here, so an empty
                     // name is returned.
                     mAccountData = CommonProc.GetAccountDataLastLogin().Value;
+                    AccessToken = mAccountData.token;
+                    AccessTokenSecret = mAccountData.tokenSecret;
                 }
 
                 sScreenName = mAccountData.screenName;

@@ -507,6 +507,7 @@ namespace twitterAPforSV.Model
                                         if (TwCommon.IsValidReserveMessage(cnvTweetText, parseData, out txtAnalyzedData))
                                         {
                                             txtAnalyzedData.type = AppConst.ReserveType.Remote;
+                                            txtAnalyzedData.userID = tweetItem.user.id_str;
                                             txtAnalyzedData.screenName = tskItm.mScreenName;
                                             tskItm.AddTweetInnerList(tweetItem, txtAnalyzedData);
                                         }

@@ -38,9 +38,9 @@ namespace twitterAPforSV.UIControl
         private bool mIsDummy;
 
         /// <summary>
-        /// 表示中のツイート
+        /// 表示中のツイート(ロードマーク用ダミーの本文は空)
         /// </summary>
-        private AppData.TweetData mTweetData = new AppData.TweetData();
+        private AppData.TweetData mTweetData = new AppData.TweetData() { text = string.Empty };
 
         /// <summary>
         /// ハイライトするキーワード

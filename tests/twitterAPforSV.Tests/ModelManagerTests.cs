@@ -105,11 +105,12 @@ namespace twitterAPforSV.Tests
         }
 
         [Fact]
-        public void RemoteReservationHandsAWellFormedOwnMessageParsedToTheRecorderAndLeavesOthers()
+        public void RemoteReservationHandsAWellFormedOwnMessageOrPostParsedToTheRecorderAndLeavesOthers()
         {
             var owner = mApi.SignIn("t5owner");
             Send(owner, owner, "録画「遠隔番組」 日「12/25」 時「20:00」 「BS 101」");
             Send(owner, owner, "t5 録画予約をお願い");
+            Post("録画「投稿予約」 日「12/26」 時「21:00」", owner.screenName);
             var reserved = new List<AppData.ReserveMessageParseData>();
             int rounds = 0;
             mRoot.RemoteReserveRegistNotifyFunction((start, userSetTime) => { if (!start) Interlocked.Increment(ref rounds); },
@@ -120,9 +121,13 @@ namespace twitterAPforSV.Tests
             Assert.Equal(AppConst.ErrCode.NoError, mRoot.RemoteReserveStop());
             WaitFor(() => { lock (mEnds) return mEnds.Any(p => p.AppSrchDataId == 0); });
 
-            var parsed = reserved.Where(d => d.screenName == owner.screenName).Single();
+            var byOwner = reserved.Where(d => d.screenName == owner.screenName).ToList();
+            var parsed = byOwner.Single(d => d.titleName == "遠隔番組");
             Assert.Equal((AppConst.ReserveType.Remote, owner.twitterID.ToString(), "遠隔番組", "0000/12/25", "20:00", "BS", "101"),
                          (parsed.type, parsed.userID, parsed.titleName, parsed.sourceDate, parsed.sourceStart, parsed.sourceName, parsed.channelNo));
+            // A post is answered by direct message too, to its author's id.
+            var posted = byOwner.Single(d => d.titleName == "投稿予約");
+            Assert.Equal((AppConst.ReserveType.Remote, owner.twitterID.ToString()), (posted.type, posted.userID));
             // The handled message is deleted; the other one stays, and the program sends no reply for it.
             Assert.Equal(new[] { "t5 録画予約をお願い" }, DirectMessages(owner));
         }

@@ -60,6 +60,21 @@ namespace twitterAPforSV.Tests
         }
 
         [Fact]
+        public void HarnessOpenedBeforeTheFirstSignInListsWithTheAccountSignedInLater()
+        {
+            var accounts = new List<SettingInfo.AccountData>();
+            SettingInfo.GetInstance().GetAccount(ref accounts);
+            var none = new List<SettingInfo.AccountData>();
+            SettingInfo.GetInstance().SetAccount(ref none);
+            var harness = new TestAutoTweet();
+            SettingInfo.GetInstance().SetAccount(ref accounts);
+            mApi.SignIn("h_first");
+            Post("h_first", "after the first start");
+
+            Assert.Equal(new[] { "after the first start" }, ListUserTimeLine(harness));
+        }
+
+        [Fact]
         public void BulkDeleteRemovesTheListedPostsHoldingTheKeywordOnly()
         {
             mApi.SignIn("h_del");
