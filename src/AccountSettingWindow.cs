@@ -358,9 +358,8 @@ namespace twitterAPforSV
                 var screenName = mAccountDataSetting[index].screenName;
                 var password = mAccountDataSetting[index].password;
                 bool result = false;
-                // An empty stored password skips the confirmation step. A null password throws
-                // here and is logged by the catch below.
-                if (!password.Equals(""))
+                // An empty or null stored password skips the confirmation step.
+                if (!string.IsNullOrEmpty(password))
                 {
                     // パスワード設定されている場合、パスワード確認画面を表示
                     PasswordConfirmWindow passwordConfirmWindow = new PasswordConfirmWindow(screenName, password);
