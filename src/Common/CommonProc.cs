@@ -261,7 +261,7 @@ namespace twitterAPforSV.Common
 
                 // The caller owns the returned HBITMAP and must free it, as the GDI object is not
                 // collected.
-                return bmp.GetHbitmap();
+                return bmp != null ? bmp.GetHbitmap() : bmpOrg.GetHbitmap();
             }
             else
             {
