@@ -178,8 +178,14 @@ namespace twitterAPforSV.Control
             if (mMutex != null)
             {
                 // This waits with no timeout. If the holding process exits without releasing,
-                // WaitOne throws AbandonedMutexException, and mLock stays false.
-                mMutex.WaitOne();
+                // WaitOne throws AbandonedMutexException, but this thread then owns the mutex.
+                try
+                {
+                    mMutex.WaitOne();
+                }
+                catch (AbandonedMutexException)
+                {
+                }
             }
             this.mLock = true;
 
@@ -380,9 +386,12 @@ namespace twitterAPforSV.Control
                 //----------------------------------------------------
                 // 現在情報が有る場合は一度取り込む
                 ReserveIdList rilModel = new ReserveIdList();
-                // A failed Load leaves rilModel empty, and the Save below then writes an empty
-                // list over the file.
-                rilModel.Load();
+                // A failed Load leaves rilModel empty, so nothing is saved in that case.
+                AppConst.ErrCode loadRet = rilModel.Load();
+                if (loadRet != AppConst.ErrCode.NoError)
+                {
+                    return loadRet;
+                }
                 foreach (ReserveIdList.AccountReserveData item in rilModel.List)
                 {
                     var selAccData = this.mReserveIdList.List
