@@ -396,9 +396,10 @@ namespace twitterAPforSV.Control
                             if (err != (uint)TwitErrCode.TWITERR_SUCCESS)
                             {
                                 AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ReserveProgramThread TwitterAPToSV.SearchProgram()でエラー" + err.ToString("x"));
-                                // This continue skips EndReserveProcess and leaves the busy flag
-                                // set, so the next loop pass starts with StartReserveProcess
-                                // already called and the flag still true.
+                                // The reserve process is ended and the busy flag lowered before
+                                // moving on to the next request.
+                                mTwitterAPToSV.EndReserveProcess();
+                                mResrveBusyeFlag = false;
                                 continue;
                             }
                             AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ReserveProgramThread mTwitterAPToSV.SearchProgram()完了");
@@ -411,6 +412,8 @@ namespace twitterAPforSV.Control
                                 if (err != (uint)TwitErrCode.TWITERR_SUCCESS)
                                 {
                                     AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ReserveProgramThread TwitterAPToSV.SearchProgram()でエラー" + err.ToString("x"));
+                                    mTwitterAPToSV.EndReserveProcess();
+                                    mResrveBusyeFlag = false;
                                     continue;
                                 }
                                 //放送終了番組を放送予定番組の後に連結する
