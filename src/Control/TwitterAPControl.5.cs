@@ -157,7 +157,8 @@ namespace twitterAPforSV.Control
             // If the request itself is not in the copy of mPlayingList, the entry for the active
             // tuner is looked up; an index outside the list means there is nothing to compare
             // with, which counts as a change.
-            if (!temp.Contains(startInfo))
+            index = temp.IndexOf(startInfo);
+            if (index < 0)
             {
                 //同一の再生要求情報がリスト内にないならリストからは取得しない
                 index = GetStatusListIndex(temp, mActiveTuner);
