@@ -373,7 +373,7 @@ namespace twitterAPforSV.Control
                 info.tunerID = stopInfo.tunerID;
 
                 SVStatusInfomation startInfo = GetStatusItem(mRecodingList, stopInfo.tunerID);
-                info.reqId = startInfo.saveListID;
+                info.reqId = (startInfo != null) ? startInfo.saveListID : -1;
                 // ContainsRecordEndWaitThread finds the waiter by its thread name, so the name
                 // must be exactly stopInfo.filePath.
                 info.waitThread.Name = stopInfo.filePath; // スレッド名にファイルパス吸着させる
@@ -883,7 +883,10 @@ namespace twitterAPforSV.Control
                         {
                             //キューがこのメソッド呼び出し時に空の場合
                             //キューにデータが入った(返事があった）ら処理再開
-                            System.Threading.Monitor.Wait(mStopedSearchTweetIDQueue);
+                            do
+                            {
+                                System.Threading.Monitor.Wait(mStopedSearchTweetIDQueue);
+                            } while (mStopedSearchTweetIDQueue.Count == 0 && !mThreadExitFlag);
                             ret = (int)mStopedSearchTweetIDQueue.Dequeue();
                         }
                     }
