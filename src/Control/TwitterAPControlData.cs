@@ -56,6 +56,7 @@ namespace twitterAPforSV.Control
         public int AddSearchTweetData(SearchTweetData data)
         {
             // The dictionary instance is the lock object, so it must never be reassigned.
+            int newId = -1;
             Monitor.Enter(mSearchTweetDataDictionary);
 
             try
@@ -71,6 +72,7 @@ namespace twitterAPforSV.Control
                 }
 
                 mSearchTweetDataDictionary.Add(mDictionaryID, data);
+                newId = mDictionaryID;
             }
             catch
             {
@@ -81,7 +83,7 @@ namespace twitterAPforSV.Control
                 Monitor.Exit(mSearchTweetDataDictionary);
             }
 
-            return mDictionaryID;
+            return newId;
         }
 
         // 検索情報削除
@@ -197,12 +199,12 @@ namespace twitterAPforSV.Control
 
                     // 重複を排除
                     data.channelData[channelListNo].tweetData.Clear();
-                    foreach (KeyValuePair<UInt64, TweetData> val in tmpList)
+                    foreach (KeyValuePair<UInt64, TweetData> val in tmpList.Reverse())
                     {
-                        // Ids are walked from low to high and each one is inserted at the front,
+                        // Ids are walked from high to low and each one is appended at the end,
                         // so the list ends with the highest id first. Example: ids 5, 7, 9 become
                         // [9, 7, 5].
-                        data.channelData[channelListNo].tweetData.Insert(0, val.Value);
+                        data.channelData[channelListNo].tweetData.Add(val.Value);
 
                         // 表示件数制限(max)を超えた時
                         if (data.channelData[channelListNo].tweetData.Count() > TweetLineMax)
