@@ -277,7 +277,7 @@ namespace twitterAPforSV
                 {
                     lbHistory.SelectedIndex = 0;
                 }
-                else
+                else if (this.spRow1.Children.Count > 0)
                 {
                     HistoryControl closeCtrl = this.spRow1.Children[0] as HistoryControl;
 
@@ -387,7 +387,7 @@ namespace twitterAPforSV
                 {
                     target = this.lbHistory.SelectedItem as HistoryControl;
                 }
-                else
+                else if (this.spRow1.Children.Count > 0)
                 {
                     target = this.spRow1.Children[0] as HistoryControl;
                 }
