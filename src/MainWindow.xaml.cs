@@ -2358,7 +2358,7 @@ namespace twitterAPforSV
             {
                 // mDispErrCode is cleared and mCompleteFlg set first. This lets any open error
                 // dialog finish and keeps the thread from opening another, so the Join can return.
-                mErrorDispThread.Join();
+                JoinWithDispatch(mErrorDispThread);
             }
 
             //空き容量確認スレッド終了
@@ -2367,10 +2367,22 @@ namespace twitterAPforSV
             {
                 // The Join may wait up to about 5 s, because the thread checks the end flag only
                 // between its sleeps.
-                mDiskFreeSpaceChkThread.Join();
+                JoinWithDispatch(mDiskFreeSpaceChkThread);
             }
 
             AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".Window_Closed() [OUT]");
+        }
+
+        /// <summary>
+        /// スレッド終了待ち(待機中もUIスレッドのキューを処理する)
+        /// </summary>
+        /// <param name="thread"></param>
+        private void JoinWithDispatch(Thread thread)
+        {
+            while (!thread.Join(100))
+            {
+                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate() { }));
+            }
         }
 
         /// <summary>
