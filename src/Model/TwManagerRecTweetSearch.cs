@@ -763,10 +763,9 @@ namespace twitterAPforSV.Model
                     if (exclusion.Count > 0)
                     {
                         strKeyword = exclusion[0];
-                        // The exclusion word is checked against the tweet's own text, while the
-                        // keyword is checked against the decoded text of the retweeted original
-                        // when there is one.
-                        hitPosList = CommonProc.SearchKeyword(tempTweet.Value.text, strKeyword, CommonProc.SearchOption.DEFAULT_SERCH_OPT);
+                        // The exclusion word is checked against the same text as the keyword,
+                        // the decoded text of the retweeted original when there is one.
+                        hitPosList = CommonProc.SearchKeyword(searchTargetText, strKeyword, CommonProc.SearchOption.DEFAULT_SERCH_OPT);
 
                         // 除外ワードが含まれる場合はスキップ
                         if (hitPosList.Count > 0)
@@ -1039,6 +1038,7 @@ namespace twitterAPforSV.Model
 
             TwMngItemRecTweetSearch taskItem = inTaskItem as TwMngItemRecTweetSearch;
             TwNotifyParam notifyParam = new TwNotifyParam();
+            System.Threading.Monitor.Enter(this.mTaskItemList);
             try
             {
                 if (taskItem.mExitFlag)
@@ -1058,6 +1058,10 @@ namespace twitterAPforSV.Model
             }
             catch
             {
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(this.mTaskItemList);
             }
         }
         /// <summary>
