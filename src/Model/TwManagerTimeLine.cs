@@ -1007,6 +1007,7 @@ namespace twitterAPforSV.Model
 
                 // ここまで来させた時刻(録画停止前の最大ID取得用)
                 DateTime checkTime = DateTime.Now;
+                AutoResetEvent wDisposeEvent = null;
 
                 // ===== 以下 mTaskItemList操作 =====
                 Monitor.Enter(wTaskItemList);
@@ -1157,10 +1158,11 @@ namespace twitterAPforSV.Model
                     {
                         // Stopping the last online task shuts the timer down. The dispose event is
                         // signalled once any running callback has finished.
-                        if (ChkOnlineSearch(RequestId) == ResultOnlineSearch.Online)
+                        if (ChkOnlineSearch(RequestId) == ResultOnlineSearch.Online && mTimer != null)
                         {
                             mSearchExitFlag = true;
                             mTimerDisposeEvent = new AutoResetEvent(false);
+                            wDisposeEvent = mTimerDisposeEvent;
                             mTimer.Change(-1, -1);
                             mTimer.Dispose(mTimerDisposeEvent);
                             mTimer = null;
@@ -1181,11 +1183,14 @@ namespace twitterAPforSV.Model
                 // list is checked again here, since the task has already been removed.
                 if (ChkOnlineSearch(RequestId) != ResultOnlineSearch.Offline)
                 {
-                    if (mTimer == null)
+                    if (wDisposeEvent != null)
                     {
-                        mTimerDisposeEvent.WaitOne(10000); // Timerのコールバック完了を待つ。
-                        mTimerDisposeEvent.Close();
-                        mTimerDisposeEvent = null;
+                        wDisposeEvent.WaitOne(10000); // Timerのコールバック完了を待つ。
+                        wDisposeEvent.Close();
+                        if (mTimerDisposeEvent == wDisposeEvent)
+                        {
+                            mTimerDisposeEvent = null;
+                        }
                     }
                 }
                 // The end notification goes out before Dispose, so receivers can still read task
