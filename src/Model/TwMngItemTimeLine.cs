@@ -1935,9 +1935,9 @@ namespace twitterAPforSV.Model
                     {
                         fileStream.Close();
                     }
-                    // The timestamp and path are stored only on success, so a failed write never
-                    // makes a stale cache look current.
-                    if (retErrCode == AppConst.ErrCode.NoError)
+                    // The timestamp and path are stored only when this call wrote the file and
+                    // cached its tags, so a failed or skipped write never makes a stale cache look current.
+                    if (retErrCode == AppConst.ErrCode.NoError && object.ReferenceEquals(mRecordTagInfo, recordTag))
                     {
                         // 情報ファイルの最終更新日データを保持
                         mTimeStampTagFile = System.IO.File.GetLastWriteTime(recTagFilePath);
