@@ -200,9 +200,12 @@ namespace twitterAPforSV
                     this.PushUpDownKey(e);
                     break;
                 case Key.Return: //Enterキー
-                    // Enter calls the handler directly, even while the OK button is disabled. With
-                    // an empty list this closes the dialog with false.
-                    this.btnConfirm_Click(sender, e);
+                    // Enter calls the handler directly, except while a non-empty list has no
+                    // selection. With an empty list this closes the dialog with false.
+                    if (this.mProgramList.Count == 0 || this.dgRecommend.SelectedIndex != -1)
+                    {
+                        this.btnConfirm_Click(sender, e);
+                    }
                     break;
                 case Key.Right: //→キー
                     break;
