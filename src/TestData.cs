@@ -34,7 +34,7 @@ namespace twitterAPforSV
         /// <summary> テスト動画検索用クラス </summary>
         private static TestRecTweet mTestRecTweet = new TestRecTweet();
         /// <summary> テスト動画検索 終了フラグ </summary>
-        private static bool mEndFlag = false;
+        private static volatile bool mEndFlag = false;
         /// <summary> ツイートした情報をリストで保持しているフィールド </summary>
         private static List<TweetData> mTweetList = new List<TweetData>();
         #endregion
