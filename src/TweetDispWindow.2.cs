@@ -321,9 +321,10 @@ namespace twitterAPforSV
 							lbTimeline.Items.RemoveAt(i);
 						}
 
-						// Lowering selectIndex by one when the selected row is removed points at
-						// the next item toward the top, since new posts are inserted at index 0.
-						if (selectIndex == i)
+						// Lowering selectIndex by one when the selected row or one above it is
+						// removed keeps it on the same post, or, for the selected row itself, points
+						// at the next item toward the top, since new posts are inserted at index 0.
+						if (selectIndex >= i)
 						{
 							// 選択中のインデックスを消したので直近下のツイートを選択
 							selectIndex--;
