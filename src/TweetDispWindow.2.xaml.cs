@@ -184,7 +184,7 @@ namespace twitterAPforSV
 
                 if (feSelect != null)
                 {
-                    mBeforeVerticalOffsetSceneSearch = pSelectItemOffset.Y;
+                    mBeforeSelectItemOffsetSceneSearch = pSelectItemOffset.Y;
                 }
             }
             else

@@ -237,6 +237,7 @@ namespace twitterAPforSV
         /// <summary>各リストの選択アイテムの位置(スクロール位置保持時)</summary>
         private double mBeforeSelectItemOffsetTimeline;
         private double mBeforeSelectItemOffsetAllChannel;
+        private double mBeforeSelectItemOffsetSceneSearch;
         private double mBeforeSelectItemOffsetRecommend;
 
         /// <summary>各リストの選択アイテムの位置</summary>
