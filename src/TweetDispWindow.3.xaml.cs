@@ -557,6 +557,11 @@ namespace twitterAPforSV
                     // to endIndex. Any excess is added to delCount, so the oldest entries at the
                     // bottom are removed. Example: 190 items, 5 expired, startIndex 19 and
                     // endIndex 0 gives 190 - 5 + 20 = 205, so delCount grows from 5 to 10.
+                    if (startIndex - endIndex + 1 > 200)
+                    {
+                        startIndex = startIndex - (startIndex - endIndex + 1) + 200;
+                    }
+
                     int cntCheck = lbTimeline.Items.Count - delCount + (startIndex - endIndex) + 1;
                     if (cntCheck > 200)
                     {
@@ -580,11 +585,6 @@ namespace twitterAPforSV
                         {
                             lbTimeline.Items.RemoveAt(lbTimeline.Items.Count - 1);
                         }
-                    }
-
-                    if (endIndex - startIndex + 1 > 200)
-                    {
-                        startIndex = startIndex + (endIndex - startIndex + 1) - 200;
                     }
                 }
 
