@@ -333,10 +333,10 @@ namespace twitterAPforSV
                             UpdateHistoryWindowPos();
 
                             // After restore the history window is moved to the top of the Z order;
-                            // size and position flags are all zero, and its geometry comes from
+                            // SWP_NOSIZE | SWP_NOMOVE keep the geometry set by
                             // UpdateHistoryWindowPos.
                             var h = new WindowInteropHelper(this.mHistoryWindow).Handle;
-                            WinApi.SetWindowPos(h, WinApi.HWND_TOP, 0, 0, 0, 0, 0);
+                            WinApi.SetWindowPos(h, WinApi.HWND_TOP, 0, 0, 0, 0, WinApi.NO_SIZE_MOVE_FLAGS);
                         }
 
                     }));
