@@ -54,8 +54,8 @@ namespace twitterAPforSV
                         "mSvStatus=" + mSvStatus + " TweetData.status=" + dummyTweetData.status);
                     return;
                 }
-                // With no channel data the channel checks are skipped, but the hashtag step
-                // further down still indexes channelData by currentChannelNo.
+                // With no channel data the channel checks are skipped, and so is the hashtag
+                // step further down.
                 if (0 < dummyTweetData.channelData.Count)
                 {
                     if (mSvStatus == AppConst.SVStatus.Playing)
@@ -100,7 +100,8 @@ namespace twitterAPforSV
             bool RequestHashTag = false;
             // TV視聴時
             if (mSvStatus != AppConst.SVStatus.Playing &&
-                mTweetData.showMode != AppConst.TweetShowMode.SceneSearch)
+                mTweetData.showMode != AppConst.TweetShowMode.SceneSearch &&
+                0 < mTweetData.channelData.Count)
             {
                 if ((mHashTag1 != mTweetData.channelData[(int)mTweetData.currentChannelNo].defaultHashTag) ||
                     (mHashTag2 != mTweetData.channelData[(int)mTweetData.currentChannelNo].hashTag2.presentTag))
