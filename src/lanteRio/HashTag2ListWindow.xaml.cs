@@ -244,11 +244,9 @@ namespace twitterAPforSV
                 for (int j = 0; j < mHashTag2Setting.Count; j++)
                 {
                     var ht2 = mHashTag2Setting[j];
-                    // Rows are paired with settings by DefaultTag, not by HashTag2ID. If two
-                    // stations share a default tag, both rows update the first matching setting. A
-                    // default that was empty and blanked to string.Empty matches only an empty
-                    // defaultTag.
-                    if (mHashTag2Table.Rows[i][3].Equals(ht2.defaultTag.ToString()))
+                    // Rows are paired with settings by HashTag2ID, so each row updates only the
+                    // setting of its own station.
+                    if ((int)mHashTag2Table.Rows[i][0] == ht2.hashTag2ID)
                     {
                         ht2.presentTag = mHashTag2[i];
                         mHashTag2Setting[j] = ht2;
