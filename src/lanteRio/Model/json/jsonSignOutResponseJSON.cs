@@ -72,6 +72,7 @@ namespace twitterAPforSV.Model.json
         /// <summary>
         /// メッセージ作成先ユーザのユーザ ID。
         /// </summary>
+        [DataMember]
         public string recipient_id;
     }
 
