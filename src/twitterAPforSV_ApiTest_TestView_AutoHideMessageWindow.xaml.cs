@@ -20,7 +20,7 @@ namespace twitterAPforSV
         /// <summary>
         /// Window自動クローズ用タイマー
         /// </summary>
-        private static DispatcherTimer mDspTimer = null;
+        private DispatcherTimer mDspTimer = null;
 
         /// <summary>
         /// 自動終了時間
