@@ -179,13 +179,7 @@ namespace twitterAPforSV.Control
             {
                 // This waits with no timeout. If the holding process exits without releasing,
                 // WaitOne throws AbandonedMutexException, but this thread then owns the mutex.
-                try
-                {
-                    mMutex.WaitOne();
-                }
-                catch (AbandonedMutexException)
-                {
-                }
+                TwCommon.WaitMutex(mMutex);
             }
             this.mLock = true;
 

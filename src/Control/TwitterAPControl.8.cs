@@ -91,7 +91,7 @@ namespace twitterAPforSV.Control
             // mClimaxMutex is a Mutex and so has thread affinity. It is released in finally on
             // this same thread, and the worker thread takes it again itself, so the worker only
             // runs after this method returns.
-            mClimaxMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxMutex);
             try
             {
                 SettingInfo.ConfigData configData = new SettingInfo.ConfigData();
@@ -208,7 +208,7 @@ namespace twitterAPforSV.Control
         #region 検出開始/停止スレッド
         private void ClimaxDetectStartOrStopThread(object obj)
         {
-            mClimaxMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxMutex);
             AppLog.OutLog(AppLog.LogLevel.Info, "ClimaxDetectStartOrStopThread() 盛り上がり検出停止／開始処理▽▽▽");
             
             try
@@ -357,7 +357,7 @@ namespace twitterAPforSV.Control
         #region 盛り上がりコールバック
         public void ClimaxDetectCallback(List<ChannelDataForClimax> channelList)
         {
-            mClimaxMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxMutex);
             try
             {
                 AppLog.OutLog(AppLog.LogLevel.Info, "ClimaxDetectCallback() Start. channelList.Count=" + channelList.Count().ToString());
@@ -495,7 +495,7 @@ namespace twitterAPforSV.Control
         {
             bool isNotify = false;
             uint id = 0;
-            mClimaxMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxMutex);
             try
             {
                 AppLog.OutLog(AppLog.LogLevel.Info, "ShowToastForClimax() Start. mClimaxProgramList.Count=" + mClimaxProgramList.Count());
@@ -634,7 +634,7 @@ namespace twitterAPforSV.Control
             // growing.
             DeleteTimeOverNotifiedProgramList();
 
-            mClimaxMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxMutex);
             try
             {
                 mNotifiedProgramList.Add(addInfo);
@@ -651,7 +651,7 @@ namespace twitterAPforSV.Control
 
         private void DeleteTimeOverNotifiedProgramList()
         {
-            mClimaxMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxMutex);
             try
             {
                 for (int idx = mNotifiedProgramList.Count-1; idx >= 0 ; idx--)
@@ -751,7 +751,7 @@ namespace twitterAPforSV.Control
         public void NotifyToastEvent(uint eventId, uint toastMsgId, uint wParam)
         {
             AppLog.OutLog(AppLog.LogLevel.Info, "NotifyToastEvent() Toastイベント通知受信 (eventId=" + eventId.ToString() + ",toastMsgId=" + toastMsgId.ToString() + ")");
-            mClimaxMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxMutex);
             try
             {
                 // Event 0 is a click on a toast. Any other event removes the matching entry and
@@ -905,7 +905,7 @@ namespace twitterAPforSV.Control
         /// </summary>
         private void WriteMemoryProgramInfo(ClimaxProgramInfo info)
         {
-            mClimaxCommonMemoryMutex.WaitOne();
+            TwCommon.WaitMutex(mClimaxCommonMemoryMutex);
             try
             {
                 CommonProgramData data = new CommonProgramData();

@@ -677,7 +677,7 @@ namespace twitterAPforSV.Control
 			AppLog.OutLog(AppLog.LogLevel.Info, "NotifyClimaxDialogResult() ダイアログ操作イベント通知受信 (eventId=" + eventId.ToString() + ")");
 			// The whole handler runs while holding mClimaxMutex, including ShowToastForClimax. The
 			// finally block releases it on every path, including after an exception.
-			mClimaxMutex.WaitOne();
+			TwCommon.WaitMutex(mClimaxMutex);
 
 			try
             {

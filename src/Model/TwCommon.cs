@@ -1436,6 +1436,18 @@ namespace twitterAPforSV.Model
             return newMutex;
         }
 
+        //Mutex獲得待ち(解放せずに終了したプロセスのMutexも獲得済みとして扱う)
+        public static void WaitMutex(Mutex mutex)
+        {
+            try
+            {
+                mutex.WaitOne();
+            }
+            catch (AbandonedMutexException)
+            {
+            }
+        }
+
         //重複データの作成に対応するために作り直して対応
         public static Boolean IsExistGlobalMutex(string mutexName)
         {

@@ -627,7 +627,7 @@ namespace twitterAPforSV.Model
                 // the same result folder is kept out while the file and its list are rewritten.
                 // ReleaseMutex sits in finally so the mutex is released even when the write
                 // throws.
-                mAccCtrlOneMutex.WaitOne();
+                TwCommon.WaitMutex(mAccCtrlOneMutex);
             }
 
             try

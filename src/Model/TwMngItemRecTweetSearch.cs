@@ -249,7 +249,7 @@ namespace twitterAPforSV.Model
                 // This takes the machine-wide mutex named after the record folder, so no other
                 // process touching the same folder runs while files are being read. The mutex is
                 // released in the finally block even on the early return.
-                mAccCtrlMutex.WaitOne();    // 排他開始
+                TwCommon.WaitMutex(mAccCtrlMutex);    // 排他開始
 
                 try
                 {

@@ -605,7 +605,7 @@ namespace twitterAPforSV.Model
             {
                 // Live and Wait tasks never set this mutex or the file list, so this method and
                 // the save and delete methods are only for the play and record types.
-                mAccCtrlMutex.WaitOne();
+                TwCommon.WaitMutex(mAccCtrlMutex);
                 try
                 {
                     // When the file list shows no change since the last load, the buffer is left
@@ -1365,7 +1365,7 @@ namespace twitterAPforSV.Model
             // The same access mutex guards playback loads and deletions, so a writer and a reader
             // of this folder never touch the file list at once. The finally block always releases
             // it, including on the error return.
-            mAccCtrlMutex.WaitOne();
+            TwCommon.WaitMutex(mAccCtrlMutex);
             try
             {
                 List<KeyValuePair<ulong, TweetList.TweetDataEx>> TweetInnerList;
@@ -1473,7 +1473,7 @@ namespace twitterAPforSV.Model
             string selfMethodNm = MethodBase.GetCurrentMethod().Name;
             string logBuf = string.Empty;
             AppConst.ErrCode retErrCode = AppConst.ErrCode.NoError;
-            mAccCtrlMutex.WaitOne();
+            TwCommon.WaitMutex(mAccCtrlMutex);
             try
             {
 
@@ -1608,7 +1608,7 @@ namespace twitterAPforSV.Model
             AppConst.ErrCode retErrCode = AppConst.ErrCode.NoError;
 
             // 保存ファイルの管理情報を保護
-            mAccCtrlMutex.WaitOne();
+            TwCommon.WaitMutex(mAccCtrlMutex);
             try
             {
                 // 期限切れのファイル情報を取得
@@ -1876,7 +1876,7 @@ namespace twitterAPforSV.Model
 
             AppConst.ErrCode retErrCode = AppConst.ErrCode.NoError;
 
-            mRecTagAccessMutex.WaitOne();
+            TwCommon.WaitMutex(mRecTagAccessMutex);
 
             try
             {
@@ -1971,7 +1971,7 @@ namespace twitterAPforSV.Model
 
             AppConst.ErrCode retErrCode = AppConst.ErrCode.NoError;
 
-            mRecTagAccessMutex.WaitOne();
+            TwCommon.WaitMutex(mRecTagAccessMutex);
 
             try
             {
@@ -2049,7 +2049,7 @@ namespace twitterAPforSV.Model
             string recTagFilePath = string.Empty;
 
             AppConst.ErrCode retErrCode = AppConst.ErrCode.NoError;
-            mRecTagAccessMutex.WaitOne();
+            TwCommon.WaitMutex(mRecTagAccessMutex);
 
             try
             {
