@@ -51,6 +51,22 @@ namespace twitterAPforSV.Tests
             mRoot.UpdateTask(id, TwManagerBase.UpdateType.AddKeyword);
             Assert.Equal(new[] { "t5kx four", "#t5tl three", "#t5tl two t5kw", "#t5tl one" }, WaitForPosts(id, 0, 4));
 
+            // Past the display cap (TweetLineMax, checked after each post is added) the newest posts stay.
+            TwitterAPControlData data = TwitterAPControlData.GetInstance();
+            int lineMax = data.TweetLineMax;
+            data.TweetLineMax = 2;
+            try
+            {
+                Post("#t5tl five");
+                mRoot.UpdateTask(id, TwManagerBase.UpdateType.AddKeyword);
+                WaitFor(() => data.GetSearchTweetData(id).channelData[0].tweetData.FirstOrDefault()?.text == "#t5tl five");
+                Assert.Equal(new[] { "#t5tl five", "t5kx four", "#t5tl three" }, data.GetSearchTweetData(id).channelData[0].tweetData.Select(t => t.text));
+            }
+            finally
+            {
+                data.TweetLineMax = lineMax;
+            }
+
             End(id);
         }
 
@@ -182,7 +198,7 @@ namespace twitterAPforSV.Tests
             var search = Search(AppConst.TweetShowMode.Sequential, AppConst.SearchType.Save, AppConst.SVStatus.Recoding, "#t5rec");
             search.recodingFilePath = rec;
             search.startTime = DateTime.Now.AddMinutes(-1);
-            foreach (string text in new[] { "#t5rec 野球 一", "#t5rec 天気 二", "#t5rec 野球 三", "#t5rec 野球 四" })
+            foreach (string text in new[] { "#t5rec 野球 一", "#t5rec 天気 二", "#t5rec 野球 三 R&D", "#t5rec 野球 四" })
             {
                 Post(text);
             }
@@ -200,9 +216,9 @@ namespace twitterAPforSV.Tests
 
             ulong hits = 0, programmes = 0;
             bool searched = false;
+            var recordings = new List<TwManagerRecTweetSearch.TargetInfo> { new TwManagerRecTweetSearch.TargetInfo { mSvdPath = rec + ".svd", mProgramName = "番組", mServiceName = "局", mStartTime = search.startTime } };
             mRoot.SearchKeywordFromRecTweet(new List<string> { "野球" }, new List<string>(), 4,
-                (conf, total, hitTweets, hitEvents, end) => { hits = hitTweets; programmes = hitEvents; searched = end; },
-                new List<TwManagerRecTweetSearch.TargetInfo> { new TwManagerRecTweetSearch.TargetInfo { mSvdPath = rec + ".svd", mProgramName = "番組", mServiceName = "局", mStartTime = search.startTime } });
+                (conf, total, hitTweets, hitEvents, end) => { hits = hitTweets; programmes = hitEvents; searched = end; }, recordings);
             WaitFor(() => searched);
             Assert.Equal((3ul, 1ul), (hits, programmes));
 
@@ -214,12 +230,19 @@ namespace twitterAPforSV.Tests
             scene.playingSearchMode = (AppConst.PLAY_TWEET_SEARCH_MODE_TWEETID << 16) | AppConst.PLAY_TWEET_SEARCH_VECTOR_FUTURE;
             id = TwitterAPControlData.GetInstance().AddSearchTweetData(scene);
             Assert.Equal(AppConst.ErrCode.NoError, mRoot.StartTask(id));
-            Assert.Equal(new[] { "#t5rec 野球 四", "#t5rec 野球 三" }, WaitForPosts(id, 0, 2));
+            Assert.Equal(new[] { "#t5rec 野球 四", "#t5rec 野球 三 R&D" }, WaitForPosts(id, 0, 2));
             scene.searchId = 3;
             scene.playingSearchMode = (AppConst.PLAY_TWEET_SEARCH_MODE_TWEETID << 16) | AppConst.PLAY_TWEET_SEARCH_VECTOR_PAST;
             mRoot.UpdateTask(id, TwManagerBase.UpdateType.SearchRequest);
-            Assert.Equal(new[] { "#t5rec 野球 三", "#t5rec 野球 一" }, WaitForPosts(id, 0, 2));
+            Assert.Equal(new[] { "#t5rec 野球 三 R&D", "#t5rec 野球 一" }, WaitForPosts(id, 0, 2));
             End(id);
+
+            // The exclusion word is looked for in the decoded text, as the keyword is ("&" comes escaped).
+            searched = false;
+            mRoot.SearchKeywordFromRecTweet(new List<string> { "野球" }, new List<string> { "R&D" }, 4,
+                (conf, total, hitTweets, hitEvents, end) => { hits = hitTweets; searched = end; }, recordings);
+            WaitFor(() => searched);
+            Assert.Equal(2ul, hits);
             Directory.Delete(Path.GetDirectoryName(rec), true);
         }
 
