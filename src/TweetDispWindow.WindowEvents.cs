@@ -20,7 +20,7 @@ namespace twitterAPforSV
 {
     /// <summary> 
 
-    /// TimelineWindow.xaml の相互作用ロジック
+    /// TweetDispWindow.xaml の相互作用ロジック
 
     /// </summary>
     /// 
