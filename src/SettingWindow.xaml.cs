@@ -1675,7 +1675,7 @@ namespace twitterAPforSV {
     /// <returns></returns>
     private bool IsEnableAddTime()
     {
-      bool isEnable = false;
+      bool isListed = false;
 
       // TextBoxの値が空でない場合
       if (!string.IsNullOrEmpty(dtpWakeTime.Text.ToString()))
@@ -1687,14 +1687,14 @@ namespace twitterAPforSV {
           // ListBoxの値とTextBoxの値が等しい場合
           if (DateTime.Parse(lbxTimeList.Items.GetItemAt(i).ToString()).TimeOfDay.CompareTo(dTime.TimeOfDay) == 0)
           {
-            isEnable = true;
+            isListed = true;
             break;
           }
         }
       }
 
-      // isEnable here means "already in the list", so the result is true only for a new time.
-      return !isEnable;
+      // The result is true only for a time not yet in the list.
+      return !isListed;
     }
     #endregion
 

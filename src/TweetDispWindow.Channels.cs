@@ -178,7 +178,7 @@ namespace twitterAPforSV
                     }
 
                     var one = false;
-                    var siorete = new AppData.ChannelData();
+                    var programData = new AppData.ChannelData();
                     for (var j = 0; j < lbChannel.Items.Count; j++)
                     {
                         //同じチャンネルを消さないように
@@ -191,7 +191,7 @@ namespace twitterAPforSV
                         {
                             // Keeps the programme info of the removed control so the replacement
                             // can show it straight away, before any new programme data arrives.
-                            siorete = cc.ProgramData;
+                            programData = cc.ProgramData;
                             lbChannel.Items.Remove(cc);
                             cc = null;
                             break;
@@ -206,7 +206,7 @@ namespace twitterAPforSV
                         // the list is fixed before its content is filled in.
                         lbChannel.Items.Insert(++addedIndex, n);
                         n.SetData(srchTweetData.channelData[i]);
-                        n.SetProgramInfo(siorete);
+                        n.SetProgramInfo(programData);
                         sortChannel = n;
                     }
 

@@ -32,8 +32,6 @@ namespace twitterAPforSV
 
 				if( mTweetListLive.Count > 0 )
 				{
-					Action act = null;
-
 					// 一気にリストにツイート追加すると表示崩れが起きることがあるのでTWEET_ADD_TO_LIST_INTERVALms間隔でTweet_Add_UNITずつ追加
 					SettingInfo.FilterData		filterInfo = new SettingInfo.FilterData();
 					SettingInfo.GetInstance().GetFilterData(ref filterInfo);
@@ -59,7 +57,7 @@ namespace twitterAPforSV
 						// Invoke blocks this timer thread until the UI work finishes, so
 						// mTweetListLive[0] read inside the delegate is the same item just checked
 						// by the filters.
-						lbTimeline.Dispatcher.Invoke( act = delegate()
+						lbTimeline.Dispatcher.Invoke( delegate()
 							{
 								try
 								{

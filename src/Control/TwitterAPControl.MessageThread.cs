@@ -100,19 +100,17 @@ namespace twitterAPforSV.Control
                                         // while the window is already shown.
                                         if (!mShowWindowFlag)
                                         {
-                                            Action a1 = null;
-                                            Action a2 = null;
                                             Point min;
                                             Point max;
                                             var dsipatcher = Application.Current.Dispatcher;
                                             SVStatusInfomation startInfo = new SVStatusInfomation();
-                                            var retlang = mTwitterAPToSV.GetPlayStatus(out TwitterAPToSV.TwitPlayStatus pStsPlay);
+                                            var err = mTwitterAPToSV.GetPlayStatus(out TwitterAPToSV.TwitPlayStatus pStsPlay);
                                             // If GetPlayStatus fails, startInfo keeps its default
                                             // field values. The window is still shown, and the
                                             // search is started from those defaults.
-                                            if (retlang != 0)
+                                            if (err != 0)
                                             {
-                                                AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ParseMessageThread GetPlayStatus()でエラー" + retlang.ToString("x"));
+                                                AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ParseMessageThread GetPlayStatus()でエラー" + err.ToString("x"));
                                             }
                                             else
                                             {
@@ -187,21 +185,19 @@ namespace twitterAPforSV.Control
                                             {
                                                 AppLog.OutLog(AppLog.LogLevel.Info, string.Format("call SetSvWindowInfoCallback(SV最小化)"));
 
-                                                // a1 and a2 start as null, so each ?? only builds
-                                                // the lambda that is then invoked once.
-                                                dsipatcher.Invoke(a1 ?? (a1 = () =>
+                                                dsipatcher.Invoke(() =>
                                                 {
                                                     mChangeUIWindowStatus(System.Windows.Forms.FormWindowState.Minimized, min, max);
-                                                }));
+                                                });
                                             }
                                             else
                                             {
                                                 AppLog.OutLog(AppLog.LogLevel.Info, string.Format("call SetSvWindowInfoCallback(SV最大化)"));
 
-                                                dsipatcher.Invoke(a2 ?? (a2 = () =>
+                                                dsipatcher.Invoke(() =>
                                                 {
                                                     mChangeUIWindowStatus(System.Windows.Forms.FormWindowState.Maximized, min, max);
-                                                }));
+                                                });
                                             }
                                             // The flag is set and the show is reported back only
                                             // after the window, search and channel are in place.

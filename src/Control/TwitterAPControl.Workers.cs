@@ -382,17 +382,17 @@ namespace twitterAPforSV.Control
                         if (data.procType == ReserveProcType.Search || data.procType == ReserveProcType.SearchAndReserve)
                         {
                             //リモート予約パース結果をSV API引数に変換する
-                            String keywords;
-                            MarshalTool.SYSTEMTIME LMT;
-                            UInt32 flag;
-                            UInt16 qualityNum;
-                            UInt16 serviceIDNum;
-                            UInt32 containConditionFlag;
-                            ToReserveParam(pData, out keywords, out LMT, out flag, out qualityNum, out serviceIDNum, out containConditionFlag);
+                            String titleName;
+                            MarshalTool.SYSTEMTIME startTime;
+                            UInt32 sourceID;
+                            UInt16 networkID;
+                            UInt16 serviceID;
+                            UInt32 useProgram;
+                            ToReserveParam(pData, out titleName, out startTime, out sourceID, out networkID, out serviceID, out useProgram);
                             AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ReserveProgramThread ToReserveParam完了");
 
                             //番組ガイド情報から予約情報を検索する
-                            err = mTwitterAPToSV.SearchProgram(keywords, LMT, flag, qualityNum, serviceIDNum, containConditionFlag, out this.mSVCandidateProgram);
+                            err = mTwitterAPToSV.SearchProgram(titleName, startTime, sourceID, networkID, serviceID, useProgram, out this.mSVCandidateProgram);
                             if (err != (uint)TwitErrCode.TWITERR_SUCCESS)
                             {
                                 AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ReserveProgramThread TwitterAPToSV.SearchProgram()でエラー" + err.ToString("x"));
@@ -405,10 +405,10 @@ namespace twitterAPforSV.Control
                             AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ReserveProgramThread mTwitterAPToSV.SearchProgram()完了");
 
                             //放送終了した番組を検索対象として放送時刻指定なしが指定された場合は放送予定の番組と放送終了番組を検索する
-                            if (flag == 11)
+                            if (sourceID == 11)
                             {
-                                List<TwitterAPToSV.TwitRsvInfo> mSVCandidateProgramBre = new List<TwitterAPToSV.TwitRsvInfo>();
-                                err = mTwitterAPToSV.SearchProgram(keywords, LMT, 12, qualityNum, serviceIDNum, containConditionFlag, out mSVCandidateProgramBre);
+                                List<TwitterAPToSV.TwitRsvInfo> endedPrograms = new List<TwitterAPToSV.TwitRsvInfo>();
+                                err = mTwitterAPToSV.SearchProgram(titleName, startTime, 12, networkID, serviceID, useProgram, out endedPrograms);
                                 if (err != (uint)TwitErrCode.TWITERR_SUCCESS)
                                 {
                                     AppLog.OutLog(AppLog.LogLevel.Error, GetType().FullName + ".ReserveProgramThread TwitterAPToSV.SearchProgram()でエラー" + err.ToString("x"));
@@ -417,7 +417,7 @@ namespace twitterAPforSV.Control
                                     continue;
                                 }
                                 //放送終了番組を放送予定番組の後に連結する
-                                this.mSVCandidateProgram.AddRange(mSVCandidateProgramBre);
+                                this.mSVCandidateProgram.AddRange(endedPrograms);
                             }
                         }
 

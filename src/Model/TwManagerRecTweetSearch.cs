@@ -641,8 +641,7 @@ namespace twitterAPforSV.Model
                 fileNameFull = Path.GetFileName(fileNameFull);
                 fileInfo = recInfo.mFileInfoList.GetNewItem();
                 fileInfo.FileType = TweetFileInfo.FileTypeValue.HashTag;
-                TweetFileInfo.FileTypeValue ftldCk = TweetFileInfo.FileTypeValue.HashTag;
-                fileInfo.Set(fileNameFull, ftldCk, writeFlg, fromID, toID, recInfo.mTweetList.First().Value.time, recInfo.mTweetList.Last().Value.time);
+                fileInfo.Set(fileNameFull, TweetFileInfo.FileTypeValue.HashTag, writeFlg, fromID, toID, recInfo.mTweetList.First().Value.time, recInfo.mTweetList.Last().Value.time);
                 recInfo.mFileInfoList.MergeFileInfo(fileInfo);
                 recInfo.mFileInfoList.SaveFileList();
             }
