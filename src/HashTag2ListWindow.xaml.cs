@@ -57,7 +57,7 @@ namespace twitterAPforSV
             // #を編集中にdatagrid横に出ている赤X印を消す処理
             // x:TypeArgumentsでメモリリーク大量発生しClose時落ちる。
             Style style = new Style(typeof(TextBox));
-            style.Setters.Add(new Setter(TextBox.MaxLengthProperty, 60));
+            style.Setters.Add(new Setter(TextBox.MaxLengthProperty, AppConst.HASHTAG_LENGTH_MAX));
             ((DataGridTextColumn)(dgEditHashTag2.Columns[1])).EditingElementStyle = style;
 
             // GetHashTag2 may replace mHashTag2Setting through ref, so the snapshot below must be
@@ -346,7 +346,7 @@ namespace twitterAPforSV
                                 mHashTag2[h] = (string)mHashTag2Table.Rows[h][2];
 
                                 // 上記で＃入力で2重に＃が入る不具合修正したがリソースに書き方が(orz)なのでタグは60文字まで
-                                if (mHashTag2[h].Length > 60)
+                                if (mHashTag2[h].Length > AppConst.HASHTAG_LENGTH_MAX)
                                 {
                                     MessageBox.Show(Properties.Resources.Err1500, Properties.Resources.CaptionError, MessageBoxButton.OK, MessageBoxImage.Warning);
                                     // Cancelling keeps the row in edit mode, and the caret is

@@ -2090,7 +2090,7 @@ namespace twitterAPforSV
                         // readings only increase the counter, and the fourth consecutive one
                         // confirms disk-full. With about 10 s per loop, that is roughly 30 s after
                         // the first low reading.
-                        if (mDiskFullRetryCnt < 3)
+                        if (mDiskFullRetryCnt < AppConst.DISK_FULL_RETRY_COUNT)
                         {
                             mDiskFullRetryCnt += 1;
                             AppLog.OutLog(AppLog.LogLevel.Info, string.Format("<<<DiskFull検出 Retry:{0}回目, 空き容量:{1}KB>>>", mDiskFullRetryCnt, driveInfo.TotalFreeSpace / 1024L));

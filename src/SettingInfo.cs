@@ -111,7 +111,7 @@ namespace twitterAPforSV
         public List<ClimaxInfo> climaxInfoList = new List<ClimaxInfo>()
         {
             new ClimaxInfo() {climaxDetectPercntage = 30, climaxDetectCount = 100},
-            new ClimaxInfo() {climaxDetectPercntage = 50, climaxDetectCount = CLIMAX_DETECT_COUNT_DEFAULT},
+            new ClimaxInfo() {climaxDetectPercntage = CLIMAX_DETECT_PERCNTAGE_DEFAULT, climaxDetectCount = CLIMAX_DETECT_COUNT_DEFAULT},
             new ClimaxInfo() {climaxDetectPercntage = 70, climaxDetectCount = 300},
         };
 
@@ -1018,7 +1018,7 @@ namespace twitterAPforSV
                         new List<ClimaxInfo>()
                         {
                             new SettingInfo.ClimaxInfo() {climaxDetectPercntage = 30, climaxDetectCount = 100},
-                            new SettingInfo.ClimaxInfo() {climaxDetectPercntage = 50, climaxDetectCount = CLIMAX_DETECT_COUNT_DEFAULT},
+                            new SettingInfo.ClimaxInfo() {climaxDetectPercntage = CLIMAX_DETECT_PERCNTAGE_DEFAULT, climaxDetectCount = CLIMAX_DETECT_COUNT_DEFAULT},
                             new SettingInfo.ClimaxInfo() {climaxDetectPercntage = 70, climaxDetectCount = 300},
                         };
 
@@ -1975,12 +1975,12 @@ namespace twitterAPforSV
                     }
                 }
 
-                // Caps the history at ALL_CHANNEL_CLIMAX_MAX_DEFAULT (100) entries. It removes
+                // Caps the history at 100 entries. It removes
                 // entries from the end, which are the oldest, and skips any with recFlag set. With
                 // 103 entries and the last three unrecorded, those three go. Recorded entries are
                 // never removed, so the count can stay above 100 when too few unrecorded entries
                 // exist.
-                if (newTagHistoryData.Count > ALL_CHANNEL_CLIMAX_MAX_DEFAULT)
+                if (newTagHistoryData.Count > 100)
                 {
                     TagHistory remHistory = new TagHistory();
 
@@ -1993,7 +1993,7 @@ namespace twitterAPforSV
                             // equality compares every field, so this is the element at i unless an
                             // identical earlier copy exists.
                             newTagHistoryData.Remove(remHistory);
-                            if (newTagHistoryData.Count <= ALL_CHANNEL_CLIMAX_MAX_DEFAULT)
+                            if (newTagHistoryData.Count <= 100)
                             {
                                 break;
                             }
@@ -2204,7 +2204,7 @@ namespace twitterAPforSV
                 new List<ClimaxInfo>()
                 {
                     new SettingInfo.ClimaxInfo() {climaxDetectPercntage = 30, climaxDetectCount = 100},
-                    new SettingInfo.ClimaxInfo() {climaxDetectPercntage = 50, climaxDetectCount = CLIMAX_DETECT_COUNT_DEFAULT},
+                    new SettingInfo.ClimaxInfo() {climaxDetectPercntage = CLIMAX_DETECT_PERCNTAGE_DEFAULT, climaxDetectCount = CLIMAX_DETECT_COUNT_DEFAULT},
                     new SettingInfo.ClimaxInfo() {climaxDetectPercntage = 70, climaxDetectCount = 300},
                 };
 

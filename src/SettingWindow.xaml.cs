@@ -103,14 +103,14 @@ namespace twitterAPforSV {
       dgEditHashTag.Visibility = Visibility.Hidden;
 
       // TextBoxプロパティ
-      tbxMuteKeyword.MaxLength = 140;
-      tbxMuteAccount.MaxLength = 20;
+      tbxMuteKeyword.MaxLength = AppConst.MUTE_KEYWORD_LENGTH_MAX;
+      tbxMuteAccount.MaxLength = AppConst.MUTE_ACOUNT_LENGTH_MAX;
 
       // 編集構文
       Style style = new Style(typeof(TextBox));
       // Limits typing in the Channel Tag 1 editor to 60 characters. RowEditEnding checks the same
       // 60-character limit again after a '#' may have been prepended.
-      style.Setters.Add(new Setter(TextBox.MaxLengthProperty, 60));
+      style.Setters.Add(new Setter(TextBox.MaxLengthProperty, AppConst.HASHTAG_LENGTH_MAX));
       ((DataGridTextColumn)dgEditHashTag.Columns[2]).EditingElementStyle = style;
       // チャンネルタグ２の選択肢(ハッシュタグ2編集後は HashTag2List.getInstance() で更新する)
       dgColHashTag2.ItemsSource = new HashTag2List();
@@ -1452,7 +1452,7 @@ namespace twitterAPforSV {
                 // ハッシュタグリストも
                 mHashTag[j] = (string)mHashTagTable.Rows[j][2];
                 // 入力された文字列をテーブルに反映したものを、ハッシュタグリストでチェックする
-                if (mHashTag[j].Length > 60)
+                if (mHashTag[j].Length > AppConst.HASHTAG_LENGTH_MAX)
                 {
                   MessageBox.Show(Properties.Resources.Err1500, Properties.Resources.CaptionError,
                   MessageBoxButton.OK, MessageBoxImage.Exclamation);

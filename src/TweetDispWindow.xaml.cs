@@ -430,8 +430,8 @@ namespace twitterAPforSV
                     // ウィンドウ横幅をHDサイズへ
                     this.Width = AppConst.WXGA_WINDOW_WIDTH;
 
-                    height = PLAY_TIME_DILAY_MARGIN;
-                    imgTabItemBackground.Height = PLAY_TIME_DILAY_MARGIN;
+                    height = 60;
+                    imgTabItemBackground.Height = 60;
                     width = 49;
                     margin = 14;
 

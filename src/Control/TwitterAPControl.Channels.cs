@@ -62,7 +62,7 @@ namespace twitterAPforSV.Control{
                     hashTag = localHashTagList[iCh];
                     return true;
                 }
-                else if (sourceID == TIME_SHIFT_REVISE_INTERVAL && sourceID == localHashTagList[iCh].sourceID)
+                else if (sourceID == 10 && sourceID == localHashTagList[iCh].sourceID)
                 {
                     //特定のトランスポートストリームはサービスIDまで照合し、それ以外はトランスポートストリームIDのみで照合する
                     if ((transportID == 0x4310 || transportID == 0x4311))
@@ -908,7 +908,7 @@ namespace twitterAPforSV.Control{
             if (sourceID == 13)
             {
                 sortedChannelList = mChannelList.dgChannelList;
-            }else if (sourceID == TIME_SHIFT_REVISE_INTERVAL){
+            }else if (sourceID == 10){
                 sortedChannelList = mChannelList.bsChannelList;
             }else if ((sourceID == 11) || sourceID == 12){
                 sortedChannelList = mChannelList.csChannelList;

@@ -692,14 +692,14 @@ namespace twitterAPforSV.Control
 
         private string GetProgramNameForShowToast(string eventName)
         {
-            string programName = GetByteRemoveString(eventName, 20, true);
+            string programName = GetByteRemoveString(eventName, AppConst.TOAST_EVENT_NAME_LENGTH_MAX, true);
 
             return programName;
         }
 
         private string GetBroadcastingStationForShowToast(string broadcastingStation)
         {
-            string retString = GetByteRemoveString(broadcastingStation, 12, true);
+            string retString = GetByteRemoveString(broadcastingStation, AppConst.TOAST_BROADCAST_LENGTH_MAX, true);
 
             return retString;
         }
@@ -864,14 +864,14 @@ namespace twitterAPforSV.Control
                 const uint PAGE_READWRITE = 0x04;
                 // Maps an anonymous shared section backed by the paging file (an
                 // INVALID_HANDLE_VALUE file handle) under a fixed name, so the viewer process can
-                // open the same memory by that name. WM_USER is passed as the low size word, which
-                // makes the section that many bytes long; CommonProgramData must fit within it.
+                // open the same memory by that name. The low size word 0x0400 makes the section
+                // that many bytes long; CommonProgramData must fit within it.
                 mClimaxCommonMemoryHandle = CreateFileMapping(
                     (UIntPtr)UInt32.MaxValue, 
                     IntPtr.Zero,
                     PAGE_READWRITE,
                     0,
-                    WM_USER,
+                    0x0400,
                     CLIMAX_PROGRAM_INFO_COMMON_MEMORY_NAME);
                 
                 const uint FILE_MAP_ALL_ACCESS = 0x000F0000 | 0x0001 | 0x0002 | 0x0004 | 0x0008 | 0x0010;

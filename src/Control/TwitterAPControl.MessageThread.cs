@@ -91,9 +91,9 @@ namespace twitterAPforSV.Control
                             switch (dwWParam)
                             {
                                 // UI起動／終了通知
-                                case 1:
+                                case ParseSVMessage.TWAP_UI:
                                     // Sub-type 1 opens the UI; any other value closes it.
-                                    if (dwLParam == 1)
+                                    if (dwLParam == ParseSVMessage.TWAP_START)
                                     {
                                         AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread UI起動");
                                         // mShowWindowFlag makes a repeated open notice do nothing
@@ -268,7 +268,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // チャンネル一覧更新通知
-                                case 2:
+                                case ParseSVMessage.TWAP_CHANGE_CHANNELLIST:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread チャンネル一覧更新通知");
                                     // All three channel lists are emptied before the rebuild, so
                                     // channels that no longer exist do not remain.
@@ -279,7 +279,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // 視聴開始通知
-                                case 5:
+                                case ParseSVMessage.TWAP_PLAY_START:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread 視聴開始通知");
                                     SVStatusInfomation startPlayInfo = ParseSVMessage.ToSVStatusInfomationForPlay(mmsg.lpData);
                                     // A start notice with the same viewing information as the
@@ -414,11 +414,11 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // 録画通知
-                                case 7:
+                                case ParseSVMessage.TWAP_RECODING:
                                     // The same parsed payload is used for both the start and the
                                     // end of a recording; sub-type 1 means start.
                                     SVStatusInfomation recodingNotifyInfo = ParseSVMessage.ToSVStatusInfomationForRecoding(mmsg.lpData);
-                                    if (dwLParam == 1)
+                                    if (dwLParam == ParseSVMessage.TWAP_START)
                                     {
                                         AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread 録画開始通知");
                                         StartSearchForRecodingStart(recodingNotifyInfo);
@@ -431,7 +431,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // 予約終了通知
-                                case 8:
+                                case ParseSVMessage.TWAP_COMPLETE_RECODING:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread 予約終了通知");
                                     string recodingPath = "";
                                     // The completion is reported only if a recording path could be
@@ -443,7 +443,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // 個人情報初期化要求
-                                case 9:
+                                case ParseSVMessage.TWAP_INITIALIZE_ACCOUNT:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread 個人情報初期化要求");
                                     var accountSettingInfo = SettingInfo.GetInstance();
                                     List<SettingInfo.AccountData> list = null;
@@ -463,7 +463,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // SmartVision終了通知
-                                case 10:
+                                case ParseSVMessage.TWAP_END_SMARTVISION:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread SmartVision終了通知");
                                     TwitterAPControlData.GetInstance().GetCommonData().ClearBySVUI();
                                     // 番組情報取得タイマー停止
@@ -498,7 +498,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // ハッシュタグ追加要求
-                                case 16:
+                                case ParseSVMessage.TWAP_ADD_HUSHTAG:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread ハッシュタグ追加");
                                     // This payload is a BSTR, so it is freed with FreeBSTR. lpData
                                     // is then set to zero so that the FreeHGlobal after the switch
@@ -549,7 +549,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // 追加ツイートハッシュ設定変更通知
-                                case 48:
+                                case ParseSVMessage.TWAP_CHANGE_CHANNEL_HUSHTAG:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread ハッシュタグ変更");
                                     // 1：追加ツイートハッシュ設定ON
                                     mTwitterAPToSV.SetTwitterSettingNotify(1);
@@ -560,7 +560,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // TwitterAP表示指示通知
-                                case 32:
+                                case ParseSVMessage.TWAP_CHANGE_TWEET_VIEW:
 
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread 表示モード(時系列／全チャンネル切り替え／つぶやきシーン検索／おすすめ)変更");
                                     // For this message the lower 16 bits carry the new display
@@ -653,7 +653,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // タイムシフト先頭時刻更新通知
-                                case 64:
+                                case ParseSVMessage.TWAP_CHANGE_TIMESHIFT_START:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread タイムシフト先頭時刻更新");
                                     // This payload is a BSTR as well. It is freed here, and lpData
                                     // is zeroed to stop the shared FreeHGlobal from freeing it a
@@ -693,7 +693,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 // つぶやき検索要求
-                                case 80:
+                                case ParseSVMessage.TWAP_SERACH_REQUEST:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread つぶやき検索要求");
                                     // つぶやき検索要求
                                     SearchRequestData searchRequstData = new SearchRequestData();
@@ -749,7 +749,7 @@ namespace twitterAPforSV.Control
                                     break;
 
                                 //録画済みツイート検索要求
-                                case 96:
+                                case ParseSVMessage.TWAP_SEARCH_KEYWORD_REQUEST:
                                     AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseMessageThread 録画済みツイート検索結果取得要求");
                                     SearchKeywordRequestData searchKeywordRequstData = new SearchKeywordRequestData();
                                     // The payload is copied into a managed struct here, and the
