@@ -12,7 +12,7 @@ using twitterAPforSV.UIControl;
 
 namespace twitterAPforSV
 {
-	public partial class TweetDispWindow : Window, System.Windows.Markup.IComponentConnector
+	public partial class TweetDispWindow : Window
 	{
 		[STAThread]
 		void AddTweetLiveTimer(Object state)

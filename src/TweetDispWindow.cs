@@ -21,10 +21,9 @@ using System.Collections.Concurrent;
 using System.Windows.Forms.Integration;
 using System.Windows.Media.Effects;
 
-#nullable disable
 namespace twitterAPforSV
 {
-  public partial class TweetDispWindow : Window, IComponentConnector
+  public partial class TweetDispWindow : Window
   {
     private void MakeContextMenu()
     {
@@ -46,23 +45,23 @@ namespace twitterAPforSV
       for (int index = 0; index < this.mMenuHideId.Length; ++index)
       {
         this.mMenuHideId[index] = new MenuItem();
-        this.mMenuHideId[index].Header = (object) Properties.Resources.MenuHideID;
+        this.mMenuHideId[index].Header = Properties.Resources.MenuHideID;
         this.mMenuHideId[index].Click += new RoutedEventHandler(this.mMenuHideId_Click);
         this.mMenuHideId[index].IsEnabled = false;
       }
       for (int index = 0; index < this.mMenuHideKeyword.Length; ++index)
       {
         this.mMenuHideKeyword[index] = new MenuItem();
-        this.mMenuHideKeyword[index].Header = (object) Properties.Resources.MenuHideKeyword;
+        this.mMenuHideKeyword[index].Header = Properties.Resources.MenuHideKeyword;
         this.mMenuHideKeyword[index].Click += new RoutedEventHandler(this.mMenuHideKeyword_Click);
         this.mMenuHideKeyword[index].IsEnabled = false;
       }
       this.mMenuDeleteDM = new MenuItem();
-      this.mMenuDeleteDM.Header = (object) Properties.Resources.MenuDeleteDM;
+      this.mMenuDeleteDM.Header = Properties.Resources.MenuDeleteDM;
       this.mMenuDeleteDM.Click += new RoutedEventHandler(this.mMenuDeleteDM_Click);
       this.mMenuDeleteDM.IsEnabled = false;
       this.mMenuDeleteAllDM = new MenuItem();
-      this.mMenuDeleteAllDM.Header = (object) Properties.Resources.MenuDeleteAllDM;
+      this.mMenuDeleteAllDM.Header = Properties.Resources.MenuDeleteAllDM;
       this.mMenuDeleteAllDM.Click += new RoutedEventHandler(this.mMenuDeleteAllDM_Click);
       this.mMenuDeleteAllDM.IsEnabled = false;
       // Font menu index mapping: 0 timeline, 1 all-channel, 2 search, 3 search-expand, 4
@@ -71,26 +70,26 @@ namespace twitterAPforSV
       for (int index = 0; index < this.mMenuFont.Length; ++index)
         this.mMenuFont[index] = new MenuItem()
         {
-          Header = ((object) Properties.Resources.MenuFont)
+          Header = Properties.Resources.MenuFont
         };
       for (int index = 0; index < this.mMenuSubFontL.Length; ++index)
       {
         this.mMenuSubFontL[index] = new MenuItem();
-        this.mMenuSubFontL[index].Header = (object) Properties.Resources.MenuFontL;
+        this.mMenuSubFontL[index].Header = Properties.Resources.MenuFontL;
         this.mMenuSubFontL[index].IsCheckable = true;
         this.mMenuSubFontL[index].Click += new RoutedEventHandler(this.mMenuSubFontL_Click);
       }
       for (int index = 0; index < this.mMenuSubFontM.Length; ++index)
       {
         this.mMenuSubFontM[index] = new MenuItem();
-        this.mMenuSubFontM[index].Header = (object) Properties.Resources.MenuFontM;
+        this.mMenuSubFontM[index].Header = Properties.Resources.MenuFontM;
         this.mMenuSubFontM[index].IsCheckable = true;
         this.mMenuSubFontM[index].Click += new RoutedEventHandler(this.mMenuSubFontM_Click);
       }
       for (int index = 0; index < this.mMenuSubFontS.Length; ++index)
       {
         this.mMenuSubFontS[index] = new MenuItem();
-        this.mMenuSubFontS[index].Header = (object) Properties.Resources.MenuFontS;
+        this.mMenuSubFontS[index].Header = Properties.Resources.MenuFontS;
         this.mMenuSubFontS[index].IsCheckable = true;
         this.mMenuSubFontS[index].Click += new RoutedEventHandler(this.mMenuSubFontS_Click);
       }
@@ -98,94 +97,94 @@ namespace twitterAPforSV
       // which indexes all three size arrays by the mMenuFont index.
       for (int index = 0; index < this.mMenuFont.Length; ++index)
       {
-        this.mMenuFont[index].Items.Add((object) this.mMenuSubFontL[index]);
-        this.mMenuFont[index].Items.Add((object) this.mMenuSubFontM[index]);
-        this.mMenuFont[index].Items.Add((object) this.mMenuSubFontS[index]);
+        this.mMenuFont[index].Items.Add(this.mMenuSubFontL[index]);
+        this.mMenuFont[index].Items.Add(this.mMenuSubFontM[index]);
+        this.mMenuFont[index].Items.Add(this.mMenuSubFontS[index]);
       }
       this.mMenuSelectThemeTag = new MenuItem();
-      this.mMenuSelectThemeTag.Header = (object) Properties.Resources.MenuSelectThemeTag;
+      this.mMenuSelectThemeTag.Header = Properties.Resources.MenuSelectThemeTag;
       this.mMenuSelectThemeTag.IsEnabled = false;
       this.mMenuOpenTagHistory = new MenuItem();
-      this.mMenuOpenTagHistory.Header = (object) Properties.Resources.MenuOpenTagHistory;
+      this.mMenuOpenTagHistory.Header = Properties.Resources.MenuOpenTagHistory;
       this.mMenuOpenTagHistory.Click += new RoutedEventHandler(this.mMenuOpenTagHistory_Click);
       this.mMenuClearThemeTag = new MenuItem();
-      this.mMenuClearThemeTag.Header = (object) Properties.Resources.MenuClearThemeTag;
+      this.mMenuClearThemeTag.Header = Properties.Resources.MenuClearThemeTag;
       this.mMenuClearThemeTag.Click += new RoutedEventHandler(this.mMenuClearThemeTag_Click);
       this.mMenuChangeTagOnOff = new MenuItem();
-      this.mMenuChangeTagOnOff.Header = (object) Properties.Resources.MenuChangeTagOnOff;
+      this.mMenuChangeTagOnOff.Header = Properties.Resources.MenuChangeTagOnOff;
       this.mMenuTagOnAll = new MenuItem();
-      this.mMenuTagOnAll.Header = (object) Properties.Resources.MenuTagOnAll;
+      this.mMenuTagOnAll.Header = Properties.Resources.MenuTagOnAll;
       this.mMenuTagOnAll.Click += new RoutedEventHandler(this.mMenuTagOnAll_Click);
       this.mMenuTagOnChannelOnly = new MenuItem();
-      this.mMenuTagOnChannelOnly.Header = (object) Properties.Resources.MenuTagChannelOnly;
+      this.mMenuTagOnChannelOnly.Header = Properties.Resources.MenuTagChannelOnly;
       this.mMenuTagOnChannelOnly.Click += new RoutedEventHandler(this.mMenuTagOnChannelOnly_Click);
       this.mMenuTagOnThemeOnly = new MenuItem();
-      this.mMenuTagOnThemeOnly.Header = (object) Properties.Resources.MenuTagThemeOnly;
+      this.mMenuTagOnThemeOnly.Header = Properties.Resources.MenuTagThemeOnly;
       this.mMenuTagOnThemeOnly.Click += new RoutedEventHandler(this.mMenuTagOnThemeOnly_Click);
-      this.mMenuChangeTagOnOff.Items.Add((object) this.mMenuTagOnAll);
-      this.mMenuChangeTagOnOff.Items.Add((object) this.mMenuTagOnChannelOnly);
-      this.mMenuChangeTagOnOff.Items.Add((object) this.mMenuTagOnThemeOnly);
+      this.mMenuChangeTagOnOff.Items.Add(this.mMenuTagOnAll);
+      this.mMenuChangeTagOnOff.Items.Add(this.mMenuTagOnChannelOnly);
+      this.mMenuChangeTagOnOff.Items.Add(this.mMenuTagOnThemeOnly);
       this.mMenuReply = new MenuItem();
-      this.mMenuReply.Header = (object) Properties.Resources.MenuReply;
+      this.mMenuReply.Header = Properties.Resources.MenuReply;
       this.mMenuReply.Click += new RoutedEventHandler(this.mMenuReply_Click);
       this.mMenuReTweet = new MenuItem();
-      this.mMenuReTweet.Header = (object) Properties.Resources.MenuReTweet;
+      this.mMenuReTweet.Header = Properties.Resources.MenuReTweet;
       this.mMenuReTweet.Click += new RoutedEventHandler(this.mMenuReTweet_Click);
       for (int index = 0; index < this.mMenuRegistFavorites.Length; ++index)
       {
         this.mMenuRegistFavorites[index] = new MenuItem();
-        this.mMenuRegistFavorites[index].Header = (object) Properties.Resources.MenuRegistFavorites;
+        this.mMenuRegistFavorites[index].Header = Properties.Resources.MenuRegistFavorites;
         this.mMenuRegistFavorites[index].Click += new RoutedEventHandler(this.mMenuRegistFavorites_Click);
       }
       for (int index = 0; index < this.mMenuBrowseFavorites.Length; ++index)
       {
         this.mMenuBrowseFavorites[index] = new MenuItem();
-        this.mMenuBrowseFavorites[index].Header = (object) Properties.Resources.MenuBrowseFavorites;
+        this.mMenuBrowseFavorites[index].Header = Properties.Resources.MenuBrowseFavorites;
         this.mMenuBrowseFavorites[index].Click += new RoutedEventHandler(this.mMenuBrowseFavorites_Click);
       }
       this.mMenuCloseExpand = new MenuItem();
-      this.mMenuCloseExpand.Header = (object) Properties.Resources.MenuCloseExpand;
+      this.mMenuCloseExpand.Header = Properties.Resources.MenuCloseExpand;
       this.mMenuCloseExpand.Click += new RoutedEventHandler(this.mMenuCloseExpand_Click);
       this.mMenuSortClimaxOrder = new MenuItem();
-      this.mMenuSortClimaxOrder.Header = (object) Properties.Resources.MenuSortClimaxOrder;
+      this.mMenuSortClimaxOrder.Header = Properties.Resources.MenuSortClimaxOrder;
       this.mMenuSortClimaxOrder.Click += new RoutedEventHandler(this.mMenuSortClimaxOrder_Click);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuReply);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuReTweet);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuRegistFavorites[0]);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuBrowseFavorites[0]);
-      this.mContextMenuTimeline.Items.Add((object) new Separator());
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuHideId[0]);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuHideKeyword[0]);
-      this.mContextMenuTimeline.Items.Add((object) new Separator());
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuSelectThemeTag);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuOpenTagHistory);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuClearThemeTag);
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuChangeTagOnOff);
-      this.mContextMenuTimeline.Items.Add((object) new Separator());
-      this.mContextMenuTimeline.Items.Add((object) this.mMenuFont[0]);
+      this.mContextMenuTimeline.Items.Add(this.mMenuReply);
+      this.mContextMenuTimeline.Items.Add(this.mMenuReTweet);
+      this.mContextMenuTimeline.Items.Add(this.mMenuRegistFavorites[0]);
+      this.mContextMenuTimeline.Items.Add(this.mMenuBrowseFavorites[0]);
+      this.mContextMenuTimeline.Items.Add(new Separator());
+      this.mContextMenuTimeline.Items.Add(this.mMenuHideId[0]);
+      this.mContextMenuTimeline.Items.Add(this.mMenuHideKeyword[0]);
+      this.mContextMenuTimeline.Items.Add(new Separator());
+      this.mContextMenuTimeline.Items.Add(this.mMenuSelectThemeTag);
+      this.mContextMenuTimeline.Items.Add(this.mMenuOpenTagHistory);
+      this.mContextMenuTimeline.Items.Add(this.mMenuClearThemeTag);
+      this.mContextMenuTimeline.Items.Add(this.mMenuChangeTagOnOff);
+      this.mContextMenuTimeline.Items.Add(new Separator());
+      this.mContextMenuTimeline.Items.Add(this.mMenuFont[0]);
       this.mContextMenuTimeline.Opened += new RoutedEventHandler(this.mContextMenuTimeline_Opened);
-      this.mContextMenuAllChannel.Items.Add((object) this.mMenuSortClimaxOrder);
-      this.mContextMenuAllChannel.Items.Add((object) this.mMenuFont[1]);
-      this.mContextMenuSearch.Items.Add((object) this.mMenuRegistFavorites[1]);
-      this.mContextMenuSearch.Items.Add((object) this.mMenuBrowseFavorites[1]);
-      this.mContextMenuSearch.Items.Add((object) new Separator());
-      this.mContextMenuSearch.Items.Add((object) this.mMenuHideId[1]);
-      this.mContextMenuSearch.Items.Add((object) this.mMenuHideKeyword[1]);
-      this.mContextMenuSearch.Items.Add((object) this.mMenuFont[2]);
+      this.mContextMenuAllChannel.Items.Add(this.mMenuSortClimaxOrder);
+      this.mContextMenuAllChannel.Items.Add(this.mMenuFont[1]);
+      this.mContextMenuSearch.Items.Add(this.mMenuRegistFavorites[1]);
+      this.mContextMenuSearch.Items.Add(this.mMenuBrowseFavorites[1]);
+      this.mContextMenuSearch.Items.Add(new Separator());
+      this.mContextMenuSearch.Items.Add(this.mMenuHideId[1]);
+      this.mContextMenuSearch.Items.Add(this.mMenuHideKeyword[1]);
+      this.mContextMenuSearch.Items.Add(this.mMenuFont[2]);
       this.mContextMenuSearch.Opened += new RoutedEventHandler(this.mContextMenuSearch_Opened);
-      this.mContextMenuSearchExpand.Items.Add((object) this.mMenuCloseExpand);
-      this.mContextMenuSearchExpand.Items.Add((object) new Separator());
-      this.mContextMenuSearchExpand.Items.Add((object) this.mMenuRegistFavorites[2]);
-      this.mContextMenuSearchExpand.Items.Add((object) this.mMenuBrowseFavorites[2]);
-      this.mContextMenuSearchExpand.Items.Add((object) new Separator());
-      this.mContextMenuSearchExpand.Items.Add((object) this.mMenuHideId[2]);
-      this.mContextMenuSearchExpand.Items.Add((object) this.mMenuHideKeyword[2]);
-      this.mContextMenuSearchExpand.Items.Add((object) this.mMenuFont[3]);
+      this.mContextMenuSearchExpand.Items.Add(this.mMenuCloseExpand);
+      this.mContextMenuSearchExpand.Items.Add(new Separator());
+      this.mContextMenuSearchExpand.Items.Add(this.mMenuRegistFavorites[2]);
+      this.mContextMenuSearchExpand.Items.Add(this.mMenuBrowseFavorites[2]);
+      this.mContextMenuSearchExpand.Items.Add(new Separator());
+      this.mContextMenuSearchExpand.Items.Add(this.mMenuHideId[2]);
+      this.mContextMenuSearchExpand.Items.Add(this.mMenuHideKeyword[2]);
+      this.mContextMenuSearchExpand.Items.Add(this.mMenuFont[3]);
       this.mContextMenuSearchExpand.Opened += new RoutedEventHandler(this.mContextMenuSearchExpand_Opened);
-      this.mContextMenuRecommend.Items.Add((object) this.mMenuDeleteDM);
-      this.mContextMenuRecommend.Items.Add((object) this.mMenuDeleteAllDM);
-      this.mContextMenuRecommend.Items.Add((object) new Separator());
-      this.mContextMenuRecommend.Items.Add((object) this.mMenuFont[4]);
+      this.mContextMenuRecommend.Items.Add(this.mMenuDeleteDM);
+      this.mContextMenuRecommend.Items.Add(this.mMenuDeleteAllDM);
+      this.mContextMenuRecommend.Items.Add(new Separator());
+      this.mContextMenuRecommend.Items.Add(this.mMenuFont[4]);
       // Only the all-channel and timeline menus are attached to controls here.
       this.lbChannel.ContextMenu = this.mContextMenuAllChannel;
       this.UpdateMenuFontChecked();
@@ -362,7 +361,7 @@ namespace twitterAPforSV
           return;
         // Invoke runs synchronously on the list's dispatcher. The sort and rebuild are finished
         // when this method returns.
-        this.lbChannel.Dispatcher.Invoke((Action) (() =>
+        this.lbChannel.Dispatcher.Invoke(() =>
         {
           try
           {
@@ -378,7 +377,7 @@ namespace twitterAPforSV
             // broken by channel number in ascending order. Example: totals 30 and 12 put the 30
             // first. Equal totals on channels 5 and 3 put 3 first. The comparer returns 0 only
             // when both keys match, so it stays consistent for List.Sort.
-            channelTweetControlList.Sort((Comparison<ChannelTweetControl>) ((item1, item2) =>
+            channelTweetControlList.Sort((item1, item2) =>
             {
               int num;
               if (sortAllChannelByClimax)
@@ -401,18 +400,18 @@ namespace twitterAPforSV
               else
                 num = item1.ChannelData.channelNo < item2.ChannelData.channelNo ? -1 : 0;
               return num;
-            }));
+            });
             // Clearing and re-adding is how the new order reaches the ListBox. The items are the
             // same control instances, so their state is kept.
             this.lbChannel.Items.Clear();
             for (int index = 0; index < channelTweetControlList.Count; ++index)
-              this.lbChannel.Items.Add((object) channelTweetControlList[index]);
+              this.lbChannel.Items.Add(channelTweetControlList[index]);
           }
           catch (Exception ex)
           {
             AppLog.OutLog(AppLog.LogLevel.Error, this.GetType().FullName + ".SortAllChannelDisp1 " + ex.ToString());
           }
-        }));
+        });
       }
       catch (Exception ex)
       {

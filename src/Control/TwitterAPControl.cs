@@ -422,7 +422,7 @@ namespace twitterAPforSV.Control
 						if (!(mRecodingList.Count() > 0 || mPlayingList.Count() > 0))
 							break;
 
-						System.Threading.Thread.Sleep((int)1000);
+						System.Threading.Thread.Sleep(1000);
 					}
 				}
 
@@ -543,7 +543,7 @@ namespace twitterAPforSV.Control
 					AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseWindowsMessage" + " 10ft/2ft切替え通知 wParam[1:10ft]= " + dwParam.ToString());
 					// After the window-state switch, msg 43033 falls through as state 0
 					// (restored); its own wParam is re-read further down for the 2ft/10ft switch.
-					dwParam = (uint)0;	// 通常サイズ扱い
+					dwParam = 0;	// 通常サイズ扱い
 				}
 				else if (msg == 43041)
 				{
@@ -553,13 +553,13 @@ namespace twitterAPforSV.Control
 						// 43041 maps wParam 1 to state 1 (minimized) and any other value to state
 						// 2. Its handler also sets mIsBackgroundUIbySV, which then suppresses
 						// 43032 size notices.
-						dwParam = (uint)1;
+						dwParam = 1;
 						mIsBackgroundUIbySV = true;	// SVからの変更
 					}
 					else
 					{
 						AppLog.OutLog(AppLog.LogLevel.Info, GetType().FullName + ".ParseWindowsMessage" + " 一時的な非アクティブ解除要求");
-						dwParam = (uint)2;
+						dwParam = 2;
 						mIsBackgroundUIbySV = false;	// SVからの変更
 					}
 				}
@@ -648,7 +648,7 @@ namespace twitterAPforSV.Control
 
 				uint id = (uint)wParam.ToInt32();
 				// lParam carries the toast kind and wParam the id; 5 is passed through unchanged.
-				uint kind = (uint)((IntPtr)lParam).ToInt32();
+				uint kind = (uint)lParam.ToInt32();
 
 				NotifyToastEvent(id, kind, 5);
 
