@@ -365,7 +365,7 @@ namespace twitterAPforSV {
       dataTable.Columns.Add("DefaultTag", typeof(string));           // 補助ハッシュタグ
       dataTable.Columns.Add("ChannelNo", typeof(UInt16));            // チャンネルNo
       dataTable.Columns.Add("HashTag2", typeof(UInt32));             // HashTag2タグ
-      dataTable.Columns.Add("HashTag2Disp", typeof(string));         // チャンネルタグ２表示(課題No.31, #4587)
+      dataTable.Columns.Add("HashTag2Disp", typeof(string));         // チャンネルタグ２表示
 
       try {
         // 放送波で地上デジタルを選択し、チャンネルNo順で並び替えて表示
@@ -1557,7 +1557,7 @@ namespace twitterAPforSV {
     #region "ハッシュタグ追加にて追加した文字列の文頭に大文字＃または#がない場合、#を追加する処理"
     /// <summary>
     /// ハッシュタグ追加にて追加した文字列の文頭に大文字＃または#がない場合、#を追加する処理
-    /// #4538対応、ハッシュタグの扱いが「大文字＃は可、#必要」から「#は任意で可」に修正
+    /// ハッシュタグの扱いが「大文字＃は可、#必要」から「#は任意で可」に修正
     /// strTargetに#または＃入力した場合は#に統一する。#の後にハッシュタグ本体の文字列
     /// Unicodeの半角＃を全角＃に変換する(ハッシュタグ以外に利用している状況のため、VacantCharの利用はNG)
     /// を入力された場合は
@@ -1995,7 +1995,7 @@ namespace twitterAPforSV {
           // the list was edited.
           SettingInfo.HashTag2 tag = mHashTag2Setting[id - 1];
 
-          // 表示更新をする(課題No.31, #4587,再更新)
+          // 表示更新をする(再更新)
           mHashTagTable.Rows[i][8] = string.Format("{0}（{1}）", tag.presentTag, tag.broadcastingStation);   
         }
       }

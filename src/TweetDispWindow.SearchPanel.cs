@@ -86,7 +86,7 @@ namespace twitterAPforSV
                 // Focus is set after the search call returns, so it depends on that call finishing
                 // while posts keep arriving.
                 SearchKeywordTimeline( tbxSearchKeyword.Text, true, false );
-                // Bug対応#7304 TL上随時ツイートが流れ続けていると上記の処理でキーワード検索が終わらずフォーカスがTLコントロールにセットされない対応で
+                // TL上随時ツイートが流れ続けていると上記の処理でキーワード検索が終わらずフォーカスがTLコントロールにセットされない対応で
                 // 上記処理を関数化して中途半端に処理されていた部分をシーン検索と同じ処理フローにした。
                 lbTimeline.Focus();
             }
@@ -106,7 +106,7 @@ namespace twitterAPforSV
                 }
 
                 SearchKeywordTimeline( tbxSearchKeyword.Text, false, false );
-                // Bug対応#7304 TL上随時ツイートが流れ続けていると上記の処理でキーワード検索が終わらずフォーカスがTLコントロールにセットされない対応で
+                // TL上随時ツイートが流れ続けていると上記の処理でキーワード検索が終わらずフォーカスがTLコントロールにセットされない対応で
                 // 上記処理を関数化して中途半端に処理されていた部分をシーン検索と同じ処理フローにした。
                 lbTimeline.Focus();
             }

@@ -850,7 +850,7 @@ namespace twitterAPforSV
                     mHistoryWindow.MinWidth = mHistoryWindow.Width;
                     mHistoryWindow.MaxWidth = mHistoryWindow.Width;
 
-                    //#129102 4Kで弾幕じゃない画面に移行すると、テーマタグ履歴呼び出し時の表示位置がズレた状態になることが判明した為
+                    //4Kで弾幕じゃない画面に移行すると、テーマタグ履歴呼び出し時の表示位置がズレた状態になることが判明した為
                     System.Windows.Point lbTimelinePoint = lbTimeline.PointToScreen(new System.Windows.Point(0, 0));
                     System.Windows.Point btnHistoryPoint = btnThemeTagHistory.PointToScreen(new System.Windows.Point(0, 0));                      
                     if (CommonProc.IsSupportedUHD())
