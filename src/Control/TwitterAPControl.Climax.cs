@@ -131,10 +131,9 @@ namespace twitterAPforSV.Control
                                 // The "not today" setting suppresses detection until midnight. The
                                 // timer is created only once, so repeated calls on the same day do
                                 // not stack more timers. When it fires, it re-runs this judgment.
+                                status = 0;
                                 if (mDateChangeTimer == null)
                                 {
-                                    status = 0;
-
                                     DateTime nextDate = DateTime.Today.AddDays(1);
                                     TimeSpan t1 = nextDate - DateTime.Now;
                                     // A period of -1 ms makes the timer fire only once. t1 is the

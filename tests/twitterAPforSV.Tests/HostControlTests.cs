@@ -519,6 +519,36 @@ namespace twitterAPforSV.Tests
             Assert.Equal("recommend", reservation.tag);
         }
 
+        /// <summary>
+        /// With "not today" set for today, every climax judgment of the day leaves detection off,
+        /// not only the first one (which also sets the midnight timer).
+        /// </summary>
+        [Fact]
+        public void NotTodayKeepsClimaxDetectionOffOnEveryJudgmentThatDay()
+        {
+            var before = new SettingInfo.ConfigData();
+            SettingInfo.GetInstance().GetConfigData(ref before);
+            var conf = before;
+            conf.isExistAcount = true;
+            conf.climaxDetectEnable = true;
+            conf.notNotifyToday = true;
+            conf.notNotifyTodayDate = DateTime.Today;
+            SettingInfo.GetInstance().SetConfigData(ref conf);
+            try
+            {
+                for (int judgment = 0; judgment < 2; judgment++)
+                {
+                    mHost.Control.JudgeClimaxDetectStartOrStop(false);
+                    ((Thread)typeof(TwitterAPControl).GetField("mClimaxThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mHost.Control)).Join();
+                    Assert.Null(typeof(TwManagerBase).GetField("mTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TwManagerClimax.GetInstance()));
+                }
+            }
+            finally
+            {
+                SettingInfo.GetInstance().SetConfigData(ref before);
+            }
+        }
+
         [Fact]
         public void PlayPositionReachesTheHostsPlayback()
         {
