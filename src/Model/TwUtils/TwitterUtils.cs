@@ -172,7 +172,7 @@ namespace twitterAPforSV.Model.TwUtils
         /// <summary>
         /// Retry loop for signed GET requests. It differs from the unsigned loop in one way: a
         /// non-WebException is logged and followed by the same pause and another pass. Such an
-        /// exception does not change counter.
+        /// exception uses up a retry, as a retryable WebException does.
         /// </summary>
         private AppConst.ErrCode GetDataOAuth_ApForSv(string url, string parameter,
                                                      string ConsumerKey, string ConsumerSecret, string AccessToken, string AccessTokenSecret, bool useAuthorizationHeader, DecAndCheck dlgtDecCheck, out object decordData, out Exception ex, bool isStream)
@@ -219,6 +219,7 @@ namespace twitterAPforSV.Model.TwUtils
                 catch (Exception _ex)
                 {
                     AppLog.OutLog(AppLog.LogLevel.Error, $"GetDataOAuth_ApForSv() {_ex.ToString()}");
+                    counter--;
                 }
 
                 System.Threading.Thread.Sleep(ApParamTimeOutSleep);
@@ -279,6 +280,7 @@ namespace twitterAPforSV.Model.TwUtils
                 catch (Exception _ex)
                 {
                     AppLog.OutLog(AppLog.LogLevel.Error, $"PostDataOAuth_ApForSv() {_ex.ToString()}");
+                    counter--;
                 }
  
                 System.Threading.Thread.Sleep(ApParamTimeOutSleep);
@@ -322,6 +324,7 @@ namespace twitterAPforSV.Model.TwUtils
                 catch (Exception _ex)
                 {
                     AppLog.OutLog(AppLog.LogLevel.Error, $"DeleteDataOAuth_ApForSv() {_ex.ToString()}");
+                    counter--;
                 }
  
                 System.Threading.Thread.Sleep(ApParamTimeOutSleep);
