@@ -1218,17 +1218,15 @@ namespace twitterAPforSV.Common
                 // convert時に「？或いは?」が削除された(２Bが１BのStrConvで発生)ので復元する
                 pos = 0;
                 int convPosNum;
-                // This loop runs only while convPosNum equals 0; it starts at
-                // convertPosList.Count, so the body runs only when that list is empty.
-                for (convPosNum = convertPosList.Count; convPosNum == 0; convPosNum--)
+                // Positions that also hold a mark in the original word are taken off the list,
+                // from the last one back, so only the marks the conversion made are restored.
+                for (convPosNum = convertPosList.Count - 1; convPosNum >= 0; convPosNum--)
                 {
-                    for (; pos < originalPosList.Count; pos++)
+                    for (pos = 0; pos < originalPosList.Count; pos++)
                     {
                         if (convertPosList[convPosNum] == originalPosList[pos])
                         {
-                            // List<int>.Remove removes the first element equal to the value
-                            // convPosNum, not the element at index convPosNum.
-                            convertPosList.Remove(convPosNum);
+                            convertPosList.RemoveAt(convPosNum);
                             break;
                         }
                     }
