@@ -1216,7 +1216,6 @@ namespace twitterAPforSV.Common
                 }
 
                 // convert時に「？或いは?」が削除された(２Bが１BのStrConvで発生)ので復元する
-                pos = 0;
                 int convPosNum;
                 // Positions that also hold a mark in the original word are taken off the list,
                 // from the last one back, so only the marks the conversion made are restored.
